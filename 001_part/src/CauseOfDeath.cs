@@ -1,0 +1,16 @@
+using System;
+
+
+[Serializable]
+public enum CauseOfDeath
+{
+	codKey,
+	codFall,
+	codBullet,
+	codFF,
+	codAcid,
+	codTransAcid,
+	codTimeout,
+	codBomb,
+	codSpikes
+}

@@ -1,0 +1,10 @@
+using System;
+
+[Serializable]
+public enum GameState
+{
+	gsReady,
+	gsLooking,
+	gsPlaying,
+	gsFinished
+}

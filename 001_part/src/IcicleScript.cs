@@ -1,0 +1,27 @@
+[System.Serializable]
+public class IcicleScript : UnityEngine.MonoBehaviour
+{
+	private  float  sinkTime = (float)1;
+
+	private  UnityEngine.Vector3  localPosition;
+
+	public virtual void  Start()
+	{
+		localPosition = transform.position;
+	}
+	
+	public virtual void  reset()
+	{
+		transform.position = localPosition;
+		transform.GetComponent<UnityEngine.Collider>().enabled = true;
+		transform.GetComponent<UnityEngine.Renderer>().enabled = true;
+	}
+	
+	public virtual void  trigger()
+	{
+		GetComponent<UnityEngine.AudioSource>().pitch = (float)1.5f + (float)UnityEngine.Random.Range(0, 100) / 100;
+		GetComponent<UnityEngine.AudioSource>().Play();
+		transform.GetComponent<UnityEngine.Collider>().enabled = false;
+		transform.GetComponent<UnityEngine.Renderer>().enabled = false;
+	}
+}

@@ -1,0 +1,59 @@
+using System;
+using UnityEngine;
+
+[System.Serializable]
+public class WhitenessScript : MonoBehaviour
+{
+	float timer = -1;
+	float timeout = 1;
+	// Use this for initialization
+	public virtual void Start ()
+	{
+		reset();
+	}
+	
+	public virtual void reset ()
+	{
+		timer = -1;
+		Color tempColor = transform.GetComponent<Renderer>().material.color;
+		Color newColor = tempColor;
+		newColor.a = 0f;
+		tempColor = newColor;
+		transform.GetComponent<Renderer>().material.color = tempColor;
+		timeout = 1;
+	}
+	
+	public virtual void animate ()
+	{
+		
+		timer = 0.02f;
+	}
+	
+	public virtual void animate (float t)
+	{
+		
+		timer = 0.02f;
+		timeout = t;
+	}
+	
+	// Update is called once per frame
+	public virtual void Update ()
+	{
+		if (timer > 0)
+		{
+			timer += Time.deltaTime;
+			
+			float a = Mathf.Clamp((timeout - timer) / (timeout), 0f, 1f);
+			
+			Color tempColor = transform.GetComponent<Renderer>().material.color;
+			Color newColor = tempColor;
+			newColor.a = a;
+			tempColor = newColor;
+			transform.GetComponent<Renderer>().material.color = tempColor;
+		}
+		
+		
+		if (timer > timeout)
+			reset();
+	}
+}

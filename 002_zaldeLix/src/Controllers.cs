@@ -327,7 +327,7 @@ namespace zaldeLix
 
 		private static void handleRelease()
 		{
-			if (Process.executionState == Process.ExecutionState.Normal)
+			if (Process.executionState == Process.ExecutionState.Running)
 			{
 				checkUserControllerPairing();
 			}
@@ -595,7 +595,7 @@ namespace zaldeLix
 			List<Players.User> users = getPlayerUsers();
 			for (int i = 0; i < users.Count; i++)
 			{
-				users[i].__CheckPendingSaves();
+				users[i].__CheckPendingSaves(null);
 			}
 		}
 

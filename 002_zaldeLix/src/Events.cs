@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Linq;
 using System.Collections.Generic;
 using zaldeLix.Helpers;
-using zaldeLix.Players;
+using static zaldeLix.Players;
 using Debug = zaldeLix.Helpers.Debug;
 
 namespace zaldeLix

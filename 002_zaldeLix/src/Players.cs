@@ -1352,7 +1352,7 @@ namespace zaldeLix {
                     __storageHelper.SetUser( this );
                 }
                 
-                Process.onUpdate                    = (Action) Delegate.Combine( Process.onUpdate, new Action( handleUpdate ) );
+                Process.onUpdate                   += handleUpdate;
             }
             
             ~User() {
@@ -2053,12 +2053,12 @@ namespace zaldeLix {
             _controllers                                = new List<Controllers.Controller>();
             _controllerIdsInUse                         = new List<int>();
 
-            Controllers.onConnect                       = (Controllers.ControllersEventDelegate) Delegate.Combine( Controllers.onConnect, new Controllers.ControllersEventDelegate( handleControllerConnect ) );
-            Controllers.onDisconnect                    = (Controllers.ControllersEventDelegate) Delegate.Combine( Controllers.onDisconnect, new Controllers.ControllersEventDelegate( handleControllerDisconnect ) );
-            Controllers.onControllerTypeChange          = (Controllers.ControllersEventDelegate) Delegate.Combine( Controllers.onControllerTypeChange, new Controllers.ControllersEventDelegate( handleonControllerTypeChange ) );
+            Controllers.onConnect                      += handleControllerConnect;
+            Controllers.onDisconnect                   += handleControllerDisconnect;
+            Controllers.onControllerTypeChange         += handleonControllerTypeChange;
 
-            Process.onUpdate                            = (Action) Delegate.Combine( Process.onUpdate, new Action( handleUpdate ) );
-            Process.onApplicationQuit                   = (Action) Delegate.Combine( Process.onApplicationQuit, new Action( handleApplicationQuit ) );
+            Process.onUpdate                           += handleUpdate;
+            Process.onApplicationQuit                  += handleApplicationQuit;
 
             if( Platforms.host == Platforms.XboxOne ) {
                 _platformHelper                         = (PlatformHelper) Registry.Get( "XboxOnePlatformHelper" );
@@ -2078,12 +2078,12 @@ namespace zaldeLix {
 
             if( _userHelper != null ) {
                 // Add listeners to UserHelper events
-                _userHelper.onSignIn                    = (UserHelper.UserEventDelegate) Delegate.Combine( _userHelper.onSignIn, new UserHelper.UserEventDelegate( handleUserSignIn ) );
-                _userHelper.onSignOut                   = (UserHelper.UserEventDelegate) Delegate.Combine( _userHelper.onSignOut, new UserHelper.UserEventDelegate( handleUserSignOut ) );
-                _userHelper.onSignOutStarted            = (UserHelper.UserEventDelegate) Delegate.Combine( _userHelper.onSignOutStarted, new UserHelper.UserEventDelegate( handleUserSignOutStarted ) );
-                _userHelper.onRequestedSignIn           = (UserHelper.RequestedSignInEventDelegate) Delegate.Combine( _userHelper.onRequestedSignIn, new UserHelper.RequestedSignInEventDelegate( handleUserRequestedSignIn ) );
-                _userHelper.onDisplayInfoChange         = (UserHelper.UserEventDelegate) Delegate.Combine( _userHelper.onDisplayInfoChange, new UserHelper.UserEventDelegate( handleUserDisplayInfoChange ) );
-                _userHelper.onControllerPairingChange   = (UserHelper.ControllerPairingChangeEventDelegate) Delegate.Combine( _userHelper.onControllerPairingChange, new UserHelper.ControllerPairingChangeEventDelegate( handleUserControllerPairingChange ) );
+                _userHelper.onSignIn                   += handleUserSignIn;
+                _userHelper.onSignOut                  += handleUserSignOut;
+                _userHelper.onSignOutStarted           += handleUserSignOutStarted;
+                _userHelper.onRequestedSignIn          += handleUserRequestedSignIn;
+                _userHelper.onDisplayInfoChange        += handleUserDisplayInfoChange;
+                _userHelper.onControllerPairingChange  += handleUserControllerPairingChange;
             }
         }
         #endregion
@@ -2132,7 +2132,7 @@ namespace zaldeLix {
         
         private static void handleUserRequestedSignIn( ulong userId, UserHelper.RequestedSignInResult result ) {
             Debug.Log( "[zaldeLix] handleUserRequestedSignIn: " + result + ", " + userId );
-            if( result == UserHelper.RequestedSignInResult.Success ) {
+            if( result == UserHelper.RequestedSignInResult.Complete ) {
                     handleUserChangeComplete();
             }
             else if( result == UserHelper.RequestedSignInResult.Cancelled ) {

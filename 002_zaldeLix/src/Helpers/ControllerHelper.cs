@@ -1,5 +1,5 @@
 using UnityEngine;
-using zaldeLix.Controllers;
+using static zaldeLix.Controllers;
 
 namespace zaldeLix.Helpers
 {

@@ -119,6 +119,26 @@ namespace zaldeLix.Helpers
 		{
 			Assert(condition, "Assertion failed!");
 		}
+		
+		public static void Log (object message)
+		{
+			UnityEngine.Debug.Log(message);
+		}
+		
+		public static void LogWarning (object message)
+		{
+			UnityEngine.Debug.LogWarning(message);
+		}
+		
+		public static void LogError (object message)
+		{
+			UnityEngine.Debug.LogError(message);
+		}
+		
+		public static void LogException (System.Exception exception)
+		{
+			UnityEngine.Debug.LogException(exception);
+		}
 		#endregion
 	}
 }

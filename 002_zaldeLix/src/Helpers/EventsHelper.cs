@@ -1,4 +1,4 @@
-using zaldeLix.Players;
+using static zaldeLix.Players;
 
 namespace zaldeLix.Helpers
 {

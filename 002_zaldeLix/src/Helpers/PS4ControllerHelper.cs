@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
-using zaldeLix.Controllers;
-using zaldeLix.Players;
+using static zaldeLix.Controllers;
+using static zaldeLix.Players;
 
 namespace zaldeLix.Helpers
 {
@@ -30,7 +30,7 @@ namespace zaldeLix.Helpers
                     _buttonCodes[i, (int)Controller.Button.B] = String.Format(buttonCode, i + 1, 1);
                     _buttonCodes[i, (int)Controller.Button.X] = String.Format(buttonCode, i + 1, 2);
                     _buttonCodes[i, (int)Controller.Button.Y] = String.Format(buttonCode, i + 1, 3);
-                    _buttonCodes[i, (int)Controller.Button.Select] = String.Format(buttonCode, i + 1, 7);
+                    _buttonCodes[i, (int)Controller.Button.Back] = String.Format(buttonCode, i + 1, 7);
                     _buttonCodes[i, (int)Controller.Button.Start] = String.Format(buttonCode, i + 1, 6);
                     _buttonCodes[i, (int)Controller.Button.LeftStick] = String.Format(buttonCode, i + 1, 8);
                     _buttonCodes[i, (int)Controller.Button.RightStick] = String.Format(buttonCode, i + 1, 9);
@@ -79,6 +79,50 @@ namespace zaldeLix.Helpers
             }
 
             return (buttonState);
+        }
+
+        public override bool GetDPad(Controller.DPadDirection padDirection, int controllerNumber)
+        {
+            bool dpadState = false;
+            if ((Platforms.host == Platforms.PS4) && (_isInitialized))
+            {
+            }
+
+            return (dpadState);
+        }
+
+        public override bool GetDPadDown(Controller.DPadDirection padDirection, int controllerNumber)
+        {
+            bool dpadState = false;
+            if ((Platforms.host == Platforms.PS4) && (_isInitialized))
+            {
+            }
+
+            return (dpadState);
+        }
+
+        public override bool GetDPadUp(Controller.DPadDirection padDirection, int controllerNumber)
+        {
+            bool dpadState = false;
+            if ((Platforms.host == Platforms.PS4) && (_isInitialized))
+            {
+            }
+
+            return (dpadState);
+        }
+
+        public override float GetAxisRaw(Controller.Axis axis, int controllerNumber)
+        {
+            float axisValue = 0.0f;
+            if ((Platforms.host == Platforms.PS4) && (_isInitialized))
+            {
+            }
+
+            return (axisValue);
+        }
+
+        public override void SetDisplayMode(bool mirrored, int controllerNumber)
+        {
         }
 
         private void swapSlot(int slotIndex)

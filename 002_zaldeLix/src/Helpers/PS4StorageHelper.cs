@@ -308,6 +308,10 @@ namespace zaldeLix.Helpers
             }
         }
 
+        public override void AllowFlush()
+        {
+        }
+
         #endregion User Data Loading/Saving
     }
 }

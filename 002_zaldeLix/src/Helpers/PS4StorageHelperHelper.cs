@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using zaldeLix.Players;
+using static zaldeLix.Players;
 
 namespace zaldeLix.Helpers
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using zaldeLix.Players;
+using static zaldeLix.Players;
 
 namespace zaldeLix.Helpers
 {

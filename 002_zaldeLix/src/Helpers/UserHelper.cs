@@ -1,4 +1,4 @@
-using zaldeLix.Controllers;
+using static zaldeLix.Controllers;
 
 namespace zaldeLix.Helpers
 {

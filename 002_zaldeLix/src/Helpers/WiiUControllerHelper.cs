@@ -2,7 +2,7 @@ namespace zaldeLix.Helpers
 {
 	using System;
 
-	using zaldeLix.Controllers;
+	using static zaldeLix.Controllers;
 
 	using UnityEngine;
 	using UnityEngine.WiiU;
@@ -440,6 +440,11 @@ namespace zaldeLix.Helpers
 			}
 
 			return (userId);
+		}
+
+		public override int GetControllerIndex(int controllerNumber)
+		{
+			return (controllerNumber - 1);
 		}
 
 		#endregion

@@ -1,6 +1,6 @@
 namespace zaldeLix.Helpers
 {
-	using Players;
+	using static zaldeLix.Players;
 
 	using UnityEngine;
 	using UnityEngine.WiiU;

@@ -4,7 +4,7 @@ namespace zaldeLix.Helpers
 	using System.Collections.Generic;
 	using System.IO;
 
-	using Players;
+	using static zaldeLix.Players;
 
 	using UnityEngine;
 	using UnityEngine.WiiU;

@@ -2,7 +2,7 @@ namespace zaldeLix.Helpers
 {
 	using System;
 
-	using zaldeLix.Controllers;
+	using static zaldeLix.Controllers;
 
 	using UnityEngine;
 
@@ -55,6 +55,53 @@ namespace zaldeLix.Helpers
 			{
 			}
 			return (status);
+		}
+
+		#endregion
+
+		#region Public Methods
+
+		public override bool GetDPad(Controller.DPadDirection padDirection, int controllerNumber)
+		{
+			bool status = false;
+			if ((Platforms.host == Platforms.XboxOne) && (_isInitialized))
+			{
+			}
+			return (status);
+		}
+
+		public override bool GetDPadDown(Controller.DPadDirection padDirection, int controllerNumber)
+		{
+			bool status = false;
+			if ((Platforms.host == Platforms.XboxOne) && (_isInitialized))
+			{
+			}
+			return (status);
+		}
+
+		public override bool GetDPadUp(Controller.DPadDirection padDirection, int controllerNumber)
+		{
+			bool status = false;
+			if ((Platforms.host == Platforms.XboxOne) && (_isInitialized))
+			{
+			}
+			return (status);
+		}
+
+		public override float GetAxisRaw(Controller.Axis axis, int controllerNumber)
+		{
+			float status = 0.0f;
+			if ((Platforms.host == Platforms.XboxOne) && (_isInitialized))
+			{
+			}
+			return (status);
+		}
+
+		public override void SetDisplayMode(bool mirrored, int controllerNumber)
+		{
+			if ((Platforms.host == Platforms.XboxOne) && (_isInitialized))
+			{
+			}
 		}
 
 		#endregion

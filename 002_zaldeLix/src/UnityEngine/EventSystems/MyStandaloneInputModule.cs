@@ -1,6 +1,6 @@
 using UnityEngine;
-using zaldeLix.Players;
-using zaldeLix.Controllers;
+using static zaldeLix.Players;
+using static zaldeLix.Controllers;
 
 namespace UnityEngine.EventSystems
 {

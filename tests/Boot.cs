@@ -1,24 +1,36 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using UnityEngine;
-using UnityEngine.WiiU;
 using Xunit;
+using Xunit.Abstractions;
 using zaldeLix;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("LibraryFirst", "Tests")]
 
-// The library binds its helpers in static constructors, so the whole run shares one boot, as the host does it.
+// The library binds its helpers in static constructors, so a run shares one boot: first the library alone, as
+// IntroTitleScript.Awake boots it, then the whole game from introscene, as the host does.
+[CollectionDefinition("library")]
+public class LibraryCollection : ICollectionFixture<Boot> { }
+
 [CollectionDefinition("game")]
-public class GameCollection : ICollectionFixture<Boot> { }
+public class GameCollection : ICollectionFixture<GameBoot> { }
+
+public class LibraryFirst : ITestCollectionOrderer
+{
+    public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
+    {
+        return collections.OrderBy(c => c.DisplayName == "game" ? 1 : 0);
+    }
+}
 
 public class Boot
 {
     public static string saveDir;
     public static Controllers.Controller gamePad;
-    public static GamePadButton held;
-    public static Vector2 lStick;
-    public static readonly RemoteButton[] remoteHeld = new RemoteButton[4];
 
     public Boot() { Start(Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"))); }
 
@@ -30,26 +42,7 @@ public class Boot
         tinyManager.Initialize();
         Controllers.onConnect += c => { if (c.id == 5) gamePad = c; };
         // Remotes that never answered count as connected for the first probes; let that settle.
-        Frames(150);
-    }
-
-    public static void Frames(int n)
-    {
-        for (int i = 0; i < n; i++)
-        {
-            GamePad.access.SetFrame(held, lStick, Vector2.zero);
-            for (int r = 0; r < 4; r++) Remote.Access(r).SetFrame(remoteHeld[r]);
-            EngineHost.Frame(1f / 60f);
-        }
-    }
-
-    // Holds the buttons for one frame, then lets go for one frame.
-    public static void Press(GamePadButton buttons)
-    {
-        held = buttons;
-        Frames(1);
-        held = 0;
-        Frames(1);
+        Program.Frames(150);
     }
 
     // Joins the player whose controller presses A next (the GamePad, or Wii Remote N).
@@ -58,14 +51,7 @@ public class Boot
         Players.Player joined = null;
         Players.PlayersReqEventDelegate join = (p, c) => { p.Join(c); joined = p; };
         Players.onPlayerJoinRequest += join;
-        if (remote == 0) Press(GamePadButton.A);
-        else
-        {
-            remoteHeld[remote - 1] = RemoteButton.A;
-            Frames(1);
-            remoteHeld[remote - 1] = 0;
-            Frames(1);
-        }
+        Program.Command(remote == 0 ? "a" : "r" + remote + " a");
         Players.onPlayerJoinRequest -= join;
         return joined;
     }
@@ -75,6 +61,14 @@ public class Boot
         var player = Join();
         player.Initialize(code => Assert.Equal(Players.User.USERINIT_RESULT_CODE.SUCCESS, code));
         return player;
+    }
+
+    // Lets the pending saves reach the disk: the Wii U storage flushes at most once a minute, when flushing is allowed.
+    public static void Flush()
+    {
+        Program.Frames(3700);
+        Title.AllowFlush();
+        Program.Frames(1);
     }
 
     // Runs a fresh session of the library in another process (this test program, started with a script name).
@@ -92,5 +86,20 @@ public class Boot
             Assert.True(p.ExitCode == 0, output);
             return output;
         }
+    }
+}
+
+// The whole game, booted as the host boots it, brought to the main menu with a signed-in player.
+public class GameBoot
+{
+    public GameBoot()
+    {
+        EngineHost.echoLog = Environment.GetEnvironmentVariable("ECHO") != null;
+        if (Boot.saveDir == null) Application.persistentDataPath = Boot.saveDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+        Program.Boot();
+        Program.Frames(1500);
+        Program.Command("a");
+        Program.Frames(600);
+        Assert.Equal("mainmenu", Application.loadedLevelName);
     }
 }

@@ -12,7 +12,7 @@ using zaldeLix.Helpers;
 using Controller = zaldeLix.Controllers.Controller;
 
 // zaldeLix on the Wii U helpers that tinyManager selects.
-[Collection("game")]
+[Collection("library")]
 public class LibraryTests
 {
     [Fact]
@@ -25,7 +25,7 @@ public class LibraryTests
         int updates = 0;
         Action count = () => updates++;
         zaldeLix.Process.onUpdate += count;
-        Boot.Frames(3);
+        Program.Frames(3);
         zaldeLix.Process.onUpdate -= count;
         Assert.Equal(3, updates);
     }
@@ -36,26 +36,26 @@ public class LibraryTests
         var pad = Boot.gamePad;
         Assert.True(pad.isConnected);
         Assert.Equal(Controllers.ControllerType.WiiUGamePad, pad.controllerType);
-        Boot.held = GamePadButton.B | GamePadButton.Right;
-        Boot.Frames(1);
+        Program.held = GamePadButton.B | GamePadButton.Right;
+        Program.Frames(1);
         Assert.True(pad.GetButton(Controller.Button.B) && pad.GetButtonDown(Controller.Button.B));
         Assert.True(pad.GetDPad(Controller.DPadDirection.Right) && pad.GetDPadDown(Controller.DPadDirection.Right));
         Assert.False(pad.GetButton(Controller.Button.A));
-        Boot.Frames(1);
+        Program.Frames(1);
         Assert.True(pad.GetButton(Controller.Button.B) && !pad.GetButtonDown(Controller.Button.B));
-        Boot.held = 0;
-        Boot.Frames(1);
+        Program.held = 0;
+        Program.Frames(1);
         Assert.True(pad.GetButtonUp(Controller.Button.B) && pad.GetDPadUp(Controller.DPadDirection.Right));
 
-        Boot.lStick = new Vector2(0.1f, 0f);
-        Boot.Frames(1);
+        Program.lStick = new Vector2(0.1f, 0f);
+        Program.Frames(1);
         Assert.Equal(0.1f, pad.GetAxisRaw(Controller.Axis.LeftStickX), 3);
         Assert.Equal(0f, pad.GetAxis(Controller.Axis.LeftStickX), 3);
-        Boot.lStick = new Vector2(0.6f, 0f);
-        Boot.Frames(1);
+        Program.lStick = new Vector2(0.6f, 0f);
+        Program.Frames(1);
         Assert.Equal(0.5f, pad.GetAxis(Controller.Axis.LeftStickX), 3);
-        Boot.lStick = Vector2.zero;
-        Boot.Frames(1);
+        Program.lStick = Vector2.zero;
+        Program.Frames(1);
     }
 
     [Fact]
@@ -66,13 +66,13 @@ public class LibraryTests
         Controllers.onConnect += onConnect;
         Controllers.onDisconnect += onDisconnect;
         Remote.Access(2).Connect(RemoteDevType.NUNCHUK);
-        Boot.Frames(40);
+        Program.Frames(40);
         Assert.Equal(3, connected.id);
         Assert.Equal(Controllers.ControllerType.WiiNunchuk, connected.controllerType);
         Remote.Access(2).Disconnect();
-        Boot.Frames(10);
+        Program.Frames(10);
         Assert.Null(disconnected);
-        Boot.Frames(110);
+        Program.Frames(110);
         Controllers.onConnect -= onConnect;
         Controllers.onDisconnect -= onDisconnect;
         Assert.Equal(3, disconnected.id);
@@ -86,11 +86,11 @@ public class LibraryTests
         Controller from = null;
         Players.PlayersReqEventDelegate request = (p, c) => { requested = p; from = c; };
         Players.onPlayerJoinRequest += request;
-        Boot.held = GamePadButton.A;
-        Boot.Frames(1);
+        Program.held = GamePadButton.A;
+        Program.Frames(1);
         Assert.Null(requested);
-        Boot.held = 0;
-        Boot.Frames(1);
+        Program.held = 0;
+        Program.Frames(1);
         Players.onPlayerJoinRequest -= request;
         Assert.Equal(Boot.gamePad, from);
 
@@ -116,7 +116,7 @@ public class LibraryTests
     public void A_lost_controller_is_reported_and_the_next_join_press_replaces_it()
     {
         Remote.Access(0).Connect(RemoteDevType.BASIC);
-        Boot.Frames(40);
+        Program.Frames(40);
         var player = Boot.Join(1);
         Assert.Equal(1, player.controller.id);
         Players.Player lost = null, changed = null;
@@ -126,12 +126,12 @@ public class LibraryTests
         try
         {
             Remote.Access(0).Disconnect();
-            Boot.Frames(120);
+            Program.Frames(120);
             Assert.Equal(player, lost);
             Assert.Null(player.controller);
 
             player.ChangeController();
-            Boot.Press(GamePadButton.A);
+            Program.Command("a");
             Assert.Equal(player, changed);
             Assert.Equal(Boot.gamePad, player.controller);
         }
@@ -150,17 +150,16 @@ public class LibraryTests
         try
         {
             var code = Players.User.USERDATA_RESULT_CODE.UNINITIALIZED;
-            player.SaveData("progress", Encoding.UTF8.GetBytes("level 3"), c => code = c);
+            player.SaveData("notes", Encoding.UTF8.GetBytes("level 3"), c => code = c);
             Assert.Equal(Players.User.USERDATA_RESULT_CODE.SUCCESS, code);
-            string file = Path.Combine(Boot.saveDir, "zaldeLixSaveData", "progress");
-            Boot.Frames(2);
+            string file = Path.Combine(Boot.saveDir, "zaldeLixSaveData", "notes");
+            Program.Frames(2);
             Assert.False(File.Exists(file));
-            Title.AllowFlush();
-            Boot.Frames(3700);
+            Boot.Flush();
             Assert.Equal("level 3", File.ReadAllText(file));
 
             byte[] loaded = null;
-            player.LoadData("progress", (data, c) => { loaded = data; code = c; });
+            player.LoadData("notes", (data, c) => { loaded = data; code = c; });
             Assert.Equal(Players.User.USERDATA_RESULT_CODE.SUCCESS, code);
             Assert.Equal("level 3", Encoding.UTF8.GetString(loaded));
             player.LoadData("never-saved", (data, c) => code = c);
@@ -175,7 +174,7 @@ public class LibraryTests
         string dir = Path.Combine(Boot.saveDir, "sessions");
         Boot.Session("save", dir);
         Assert.True(File.Exists(Path.Combine(dir, "common", "zaldeLixSaveData", "title")));
-        Assert.Equal("7 100 saved", Boot.Session("load", dir).Trim());
+        Assert.EndsWith("7 100 saved", Boot.Session("load", dir).Trim());
     }
 
     [Fact]
@@ -184,8 +183,7 @@ public class LibraryTests
         var code = Title.TITLEDATA_RESULT_CODE.ERROR;
         Title.SaveData("volume", BitConverter.GetBytes(0.25f), c => code = c);
         Assert.Equal(Title.TITLEDATA_RESULT_CODE.SUCCEED, code);
-        Title.AllowFlush();
-        Boot.Frames(3700);
+        Boot.Flush();
         Assert.True(File.Exists(Path.Combine(Save.commonAccountPath, "zaldeLixSaveData", "volume")));
         float volume = 0;
         Title.LoadData("volume", (data, c) => { code = c; volume = BitConverter.ToSingle(data, 0); });
@@ -261,32 +259,31 @@ public class LibraryTests
     [Fact]
     public void The_debug_overlay_draws_the_log_and_switches_to_the_check_list()
     {
+        Action<GamePadButton> tab = dpad =>
+        {
+            Program.held = GamePadButton.X | GamePadButton.Y;
+            Program.Frames(1);
+            Program.held |= dpad;
+            Program.Frames(1);
+            Program.held = 0;
+            Program.Frames(1);
+        };
         UnityEngine.Debug.isDebugBuild = true;
         try
         {
             UnityEngine.Debug.Log("overlay line");
-            Boot.Frames(1);
+            Program.Frames(1);
             Assert.Contains(GUI.drawn, text => text.Contains("overlay line"));
-            Boot.held = GamePadButton.X | GamePadButton.Y;
-            Boot.Frames(1);
-            Boot.held |= GamePadButton.Right;
-            Boot.Frames(1);
-            Boot.held = 0;
-            Boot.Frames(1);
+            tab(GamePadButton.Right);
             Assert.Contains(GUI.drawn, text => text.Contains("Initial player join"));
             Assert.DoesNotContain(GUI.drawn, text => text.Contains("overlay line"));
         }
         finally
         {
-            Boot.held = GamePadButton.X | GamePadButton.Y;
-            Boot.Frames(1);
-            Boot.held |= GamePadButton.Left;
-            Boot.Frames(1);
-            Boot.held = 0;
-            Boot.Frames(1);
+            tab(GamePadButton.Left);
             UnityEngine.Debug.isDebugBuild = false;
         }
-        Boot.Frames(1);
+        Program.Frames(1);
         Assert.Empty(GUI.drawn);
     }
 
@@ -310,18 +307,18 @@ public class LibraryTests
         try
         {
             MyStandaloneInputModule.SetPlayer(null);
-            Boot.held = GamePadButton.A;
-            Boot.Frames(1);
+            Program.held = GamePadButton.A;
+            Program.Frames(1);
             Assert.False(MyStandaloneInputModule.GetSubmitKeyDown());
             MyStandaloneInputModule.SetPlayer(player);
             Assert.True(MyStandaloneInputModule.GetSubmitKeyDown());
-            Boot.held = 0;
-            Boot.Frames(2);
+            Program.held = 0;
+            Program.Frames(2);
 
             EventSystem.current.SetSelectedGameObject(first.gameObject);
-            Boot.Press(GamePadButton.Down);
+            Program.Command("down");
             Assert.Equal(second.gameObject, EventSystem.current.currentSelectedGameObject);
-            Boot.Press(GamePadButton.A);
+            Program.Command("a");
             Assert.Equal("second ", clicked);
         }
         finally
@@ -330,7 +327,7 @@ public class LibraryTests
             player.Leave();
             UnityEngine.Object.Destroy(first.gameObject);
             UnityEngine.Object.Destroy(second.gameObject);
-            Boot.Frames(1);
+            Program.Frames(1);
         }
     }
 }

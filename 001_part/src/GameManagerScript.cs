@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System;
 using System.Security.Cryptography;
 using zaldeLix;
-using zaldeLix.Players;
-using zaldeLix.Controllers;
+using static zaldeLix.Players;
+using static zaldeLix.Controllers;
 using UnityEngine.EventSystems;
 
 [Serializable]
@@ -97,7 +97,7 @@ public class GameManagerScript : MonoBehaviour {
 			developermode = false;
 			
 		// Set join buttons
-		Players.SetJoinButton(Controller.Button.InputA);
+		Players.SetJoinButton(Controller.Button.A);
 		
 		// Subscribe to player events
 		Players.onPlayerJoinRequest 															+= handleSignInRequest;
@@ -188,11 +188,11 @@ public class GameManagerScript : MonoBehaviour {
 		if (resultCode == User.USERINIT_RESULT_CODE.SUCCESS)
 		{
 			loadData();
-		}else if (resultCode == User.USERINIT_RESULT_CODE.SAVE_FAIL)
+		}else if (resultCode == User.USERINIT_RESULT_CODE.NOT_SIGNED_IN)
 		{
 			ShowPrompt(MessagePromptType.ProgressNotSaved);
 		}
-		else if (resultCode == User.USERINIT_RESULT_CODE.INITIALIZE_FAIL)
+		else if (resultCode == User.USERINIT_RESULT_CODE.DATA_INIT_FAILED)
 		{
 			ShowPrompt(MessagePromptType.DataInitFailed);
 		}
@@ -216,25 +216,25 @@ public class GameManagerScript : MonoBehaviour {
 	public static void onUserProgressLoaded(User.USERDATA_RESULT_CODE resultCode)
 	{
 		// Data exists; was loaded succesfully
-		if (resultCode == User.USERDATA_RESULT_CODE.EXISTING_DATA_LOADED)
+		if (resultCode == User.USERDATA_RESULT_CODE.SUCCESS)
 		{
 			loadingFinished();
 		}			
 		// No data was found; loaded default data
-		else if (resultCode == User.USERDATA_RESULT_CODE.DEFAULT_DATA_LOADED)
+		else if (resultCode == User.USERDATA_RESULT_CODE.BLOB_NOT_FOUND)
 		{
 			loadingFinished();
 		}
 		// Cache miss; failed to load data/retry loading data
-		else if (resultCode == User.USERDATA_RESULT_CODE.LOAD_FAIL)
+		else if (resultCode == User.USERDATA_RESULT_CODE.LOAD_ERROR)
 		{
 			ShowPrompt(MessagePromptType.DataLoadFailed);
 		}
 		// Corruption detected; abort data load, create new data/retry initializing
-		else if (resultCode == User.USERDATA_RESULT_CODE.CORRUPTION)
+		else if (resultCode == User.USERDATA_RESULT_CODE.PARSE_ERROR)
 		{
 			initializePlayer();
-		}else if (resultCode ==User.USERDATA_RESULT_CODE.USER_CHANGED)
+		}else if (resultCode ==User.USERDATA_RESULT_CODE.USER_LOST)
 		{
 		   initializePlayer();
 		       
@@ -344,8 +344,8 @@ public class GameManagerScript : MonoBehaviour {
 			}
 		} else {
 			ShowPrompt(MessagePromptType.None);
-			currentUser = player.GetUser();
-			MyStandaloneInputModule.SetPlayer(player);
+			currentUser = p.GetUser();
+			MyStandaloneInputModule.SetPlayer(p);
 			Application.LoadLevel("loadUserData");
 			initializePlayer();
 		}
@@ -379,7 +379,7 @@ public class GameManagerScript : MonoBehaviour {
 	{	
 		if(player.controller != null)
 		{
-			if(player.controller.controllerType == ControllerType.CONTROLLER_TYPE_UNSUPPORTED)
+			if(player.controller.controllerType == ControllerType.Unknown)
 			{
 				ShowPrompt(MessagePromptType.ControllerTypeRecovery);
 				
@@ -553,26 +553,24 @@ public class GameManagerScript : MonoBehaviour {
 	{
 		bool isPressed = false;
 		
-		if(!isPressed) isPressed = controller.GetButton(Controller.Button.InputA);
-        if(!isPressed) isPressed = controller.GetButton(Controller.Button.InputB);
-        if(!isPressed) isPressed = controller.GetButton(Controller.Button.ShoulderLeft);
-        if(!isPressed) isPressed = controller.GetButton(Controller.Button.ShoulderLeft2);
-        if(!isPressed) isPressed = controller.GetButton(Controller.Button.ShoulderLeft3);
-        if(!isPressed) isPressed = controller.GetButton(Controller.Button.ShoulderRight);
-        if(!isPressed) isPressed = controller.GetButton(Controller.Button.ShoulderRight2);
-        if(!isPressed) isPressed = controller.GetButton(Controller.Button.ShoulderRight3);
-        if(!isPressed) isPressed = controller.GetButton(Controller.Button.InputX);
-        if(!isPressed) isPressed = controller.GetButton(Controller.Button.InputY);
-        if(!isPressed) isPressed = controller.GetDPad(Controller.DPadDirection.DPadUp);
-        if(!isPressed) isPressed = controller.GetDPad(Controller.DPadDirection.DPadRight);
-        if(!isPressed) isPressed = controller.GetDPad(Controller.DPadDirection.DPadDown);
-        if(!isPressed) isPressed = controller.GetDPad(Controller.DPadDirection.DPadLeft);
+		if(!isPressed) isPressed = controller.GetButton(Controller.Button.A);
+        if(!isPressed) isPressed = controller.GetButton(Controller.Button.B);
+        if(!isPressed) isPressed = controller.GetButton(Controller.Button.LeftBumper);
+        if(!isPressed) isPressed = controller.GetButton(Controller.Button.LeftStick);
+        if(!isPressed) isPressed = controller.GetButton(Controller.Button.RightBumper);
+        if(!isPressed) isPressed = controller.GetButton(Controller.Button.RightStick);
+        if(!isPressed) isPressed = controller.GetButton(Controller.Button.X);
+        if(!isPressed) isPressed = controller.GetButton(Controller.Button.Y);
+        if(!isPressed) isPressed = controller.GetDPad(Controller.DPadDirection.Up);
+        if(!isPressed) isPressed = controller.GetDPad(Controller.DPadDirection.Right);
+        if(!isPressed) isPressed = controller.GetDPad(Controller.DPadDirection.Down);
+        if(!isPressed) isPressed = controller.GetDPad(Controller.DPadDirection.Left);
         if(!isPressed) isPressed = (Mathf.Abs(controller.GetAxisRaw(Controller.Axis.LeftStickX)) > 0.5f);
         if(!isPressed) isPressed = (Mathf.Abs(controller.GetAxisRaw(Controller.Axis.LeftStickY)) > 0.5f);
         if(!isPressed) isPressed = (Mathf.Abs(controller.GetAxisRaw(Controller.Axis.RightStickX)) > 0.5f);
-        if(!isPressed && controller.controllerType != ControllerType.CONTROLLER_TYPE_UNSUPPORTED 
-            && controller.controllerType != ControllerType.CONTROLLER_TYPE_WIIBALANCEBOARD4SENSORS
-            && controller.controllerType != ControllerType.CONTROLLER_TYPE_WIIBALANCEBOARD1SENSOR)
+        if(!isPressed && controller.controllerType != ControllerType.Unknown 
+            && controller.controllerType != ControllerType.WiiBalanceBoard
+            && controller.controllerType != ControllerType.WiiBalanceBoard)
         {
                 if(!isPressed) isPressed = (Mathf.Abs(controller.GetAxisRaw(Controller.Axis.LeftTrigger)) > 0.5f);
                 if(!isPressed) isPressed = (Mathf.Abs(controller.GetAxisRaw(Controller.Axis.RightTrigger)) > 0.5f);
@@ -1047,7 +1045,7 @@ public class GameManagerScript : MonoBehaviour {
 		Title.LoadData("sfx", (byte[] data, Title.TITLEDATA_RESULT_CODE resultCode) => 
 		{	
     		// Data loaded into memory
-    		if(resultCode == Title.TITLEDATA_RESULT_CODE.LOADED)
+    		if(resultCode == Title.TITLEDATA_RESULT_CODE.SUCCEED)
     		{
         		try
         		{

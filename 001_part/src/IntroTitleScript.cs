@@ -55,7 +55,7 @@ public void handleControllerDisconnect(Controllers.Controller controller)
 
 public void Start()
 {
-	Players.onPlayerJoin += handleSignIn;
+	Players.onPlayerJoin += p => handleSignIn(p);
 
 	timer = 0;
 	index = -1;

@@ -328,6 +328,7 @@ public class LevelManagerScript : MonoBehaviour
 				obj.transform.parent = spyCameraManager.transform;
 				obj.SetActive(false);
 			}
+			spyCameras = new Transform[0];
 		}
 		else
 		{

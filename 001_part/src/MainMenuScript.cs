@@ -1,4 +1,4 @@
-using zaldeLix.Players;
+using static zaldeLix.Players;
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;

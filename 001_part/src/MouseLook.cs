@@ -2,10 +2,9 @@
 /// Minimum and Maximum values can be used to constrain the possible rotation
 
 using UnityEngine;
-using zaldeLix.Players;
+using static zaldeLix.Players;
 using UnityEngine.EventSystems;
 
-public enum RotaionAxes { MouseXAndY = 0, MouseX = 1, MouseY = 2 }
 
 public class MouseLook : MonoBehaviour
 {

@@ -47,7 +47,7 @@ public class OptionsUIScript : MonoBehaviour
     public virtual void switchToMenu(string name)
     {
         helpOption.SetActive(GameManagerScript.player != null && !GameManagerScript.player.isGuest && Platforms.target == Platforms.XboxOne);
-        changeUserOption.SetActive(Platforms.target.features.userSupport == Platforms.PlatformFeatures.UserSupport.SwitchUsers && Platforms.target != Platforms.PS4);
+        changeUserOption.SetActive(Platforms.target.features.userSupport == Platforms.PlatformFeatures.UserSupport.MULTI && Platforms.target != Platforms.PS4);
         quitToMenuOption.SetActive(Application.loadedLevelName != "mainmenu");
         EventSystem.current.SetSelectedGameObject(null);
         optionsMenu.SetActive(false);

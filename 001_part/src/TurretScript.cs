@@ -44,7 +44,7 @@ public class TurretScript : MonoBehaviour
 			if (Time.time - lastShot > interval)
 			{
 				lastShot = Time.time;
-				Rigidbody bullet = null;
+				Rigidbody bullet = LevelManagerScript.spawnBullet(gun.position + gun.forward * 1.1f, gun.rotation).GetComponent<Rigidbody>();
 				bullet.velocity = gun.TransformDirection(Vector3.forward * 30);				
 			}
 			

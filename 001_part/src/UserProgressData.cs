@@ -1,6 +1,6 @@
 using System;
 using zaldeLix;
-using zaldeLix.Players;
+using static zaldeLix.Players;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -219,7 +219,7 @@ public class UserProgressData : MonoBehaviour
 		}
 		else
 		{
-			onLoaded(User.USERDATA_RESULT_CODE.NO_SAVES);
+			onLoaded(User.USERDATA_RESULT_CODE.BLOB_NOT_FOUND);
 		}
 	}
 	static void  onProgressLoaded(byte[] data, User.USERDATA_RESULT_CODE resultCode)

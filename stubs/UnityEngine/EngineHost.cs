@@ -28,6 +28,15 @@ namespace UnityEngine
         public static bool quitRequested { get; internal set; }
 
         public static void RegisterScene(string name, Action build) { scenes[name] = build; }
+
+        // The live components of type T on active objects, in creation order (for the host to print what is shown).
+        public static List<T> All<T>() where T : Component
+        {
+            var list = new List<T>();
+            foreach (var c in components)
+                if (c is T t && !c.destroyed && c.gameObject.activeInHierarchy) list.Add(t);
+            return list;
+        }
         public static void RegisterPrefab(string name, Func<GameObject> build) { prefabBuilders[name] = build; }
 
         // Loads a scene at once (the first scene); later loads come through Application.LoadLevel.

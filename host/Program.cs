@@ -107,16 +107,20 @@ public static class Program
         return true;
     }
 
-    // What the player would see: the scene, the prompt shown, and the texts on screen.
+    // What the player would see: the scene, the prompt shown, the pictures and the texts on screen.
     public static string Show()
     {
+        var images = new List<string>();
+        foreach (var t in EngineHost.All<GUITexture>()) if (t.enabled && t.color.a > 0) images.Add(t.name);
         var texts = new List<string>();
         foreach (var t in EngineHost.All<GUIText>()) if (t.enabled && t.color.a > 0) texts.Add(t.text);
         foreach (var t in EngineHost.All<TextMesh>()) texts.Add(t.text);
         foreach (var t in EngineHost.All<UnityEngine.UI.Text>()) texts.Add(t.text);
         texts.AddRange(GUI.drawn);
         texts.RemoveAll(string.IsNullOrWhiteSpace);
+        var music = GameManagerScript.gameMusic.GetComponent<AudioSource>();
         return "scene: " + Application.loadedLevelName + "\nprompt: " + GameManagerScript.GetMessagePromptType()
-            + "\ntexts: " + string.Join(" | ", texts.ConvertAll(t => t.Replace("\n", " ")));
+            + "\ntime: " + (Time.timeScale == 0 ? "paused" : "running") + "\nmusic: " + (music.clip == null ? "none" : music.clip.name) + " at " + music.volume.ToString("0.00")
+            + "\nimages: " + string.Join(" | ", images) + "\ntexts: " + string.Join(" | ", texts.ConvertAll(t => t.Replace("\n", " ")));
     }
 }

@@ -51,6 +51,7 @@ public static partial class Scenes
             var s = Obj<Slider>(label, panel, 0, y--);
             s.maxValue = max;
             s.onValueChanged.AddListener(v => change());
+            s.gameObject.AddComponent<Text>().text = label;
             return s;
         };
 
@@ -67,10 +68,10 @@ public static partial class Scenes
 
         o.gameMenu = menu("Game").gameObject;
         o.invertText = button("look normal", o.toggleYLook);
-        o.senseiText = button("sensitivity", () => { });
-        o.senseiSlider = slider("sensitivity slider", 100, o.changeSensitivity);
-        o.musicText = button("music", o.toggleMute);
-        o.musicSlider = slider("music slider", 1, o.changeMusicSlider);
+        o.senseiSlider = slider("sensitivity", 100, o.changeSensitivity);
+        o.senseiText = o.senseiSlider.GetComponent<Text>();
+        o.musicSlider = slider("music", 1, o.changeMusicSlider);
+        o.musicText = o.musicSlider.GetComponent<Text>();
         o.sfxText = button("sfx on", o.toggleSFX);
         o.timerDisplayText = button("timer off", o.toggleTimerDisplay);
         o.readyPauseText = button("ready pause YES", o.toggleReadyPause);

@@ -94,14 +94,8 @@ public static partial class Scenes
         frontend.levelNumberText = Text("levelNumber", t, "", -1, 1);
         frontend.timerDisplayMesh = Text("timerDisplay", t, "", 1, 1);
 
-        var scorecard = Obj<ScorecardScript>("scorecard", t, -1, 0);
-        frontend.scorecard = scorecard.gameObject;
-        frontend.scorecardScript = scorecard;
-        scorecard.normalStar = Text("bestNormalStar", scorecard.transform, "best: completed").gameObject;
-        scorecard.timerStar = Text("bestTimerStar", scorecard.transform, "best: in time").gameObject;
-        scorecard.oneShotStar = Text("bestOneShotStar", scorecard.transform, "best: no shot wasted").gameObject;
-        scorecard.timeText = Text("bestTime", scorecard.transform);
-        scorecard.worldRecordText = Text("worldRecord", scorecard.transform);
+        frontend.scorecardScript = Scorecard("scorecard", t, -1);
+        frontend.scorecard = frontend.scorecardScript.gameObject;
 
         var current = Obj("currentScorecard", t, 1, 0).transform;
         frontend.currentScorecard = current.gameObject;

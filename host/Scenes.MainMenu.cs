@@ -18,17 +18,6 @@ public static partial class Scenes
     // (y = 10·N). The camera stands at (-5, 3, -10) from the highlighted item and looks at it.
     static void MainMenu()
     {
-        ScorecardScript Card(string name, Transform parent)
-        {
-            var card = Obj<ScorecardScript>(name, parent);
-            card.normalStar = Obj("NormalStar", card.transform, -1);
-            card.timerStar = Obj("TimerStar", card.transform, 0);
-            card.oneShotStar = Obj("OneShotStar", card.transform, 1);
-            card.timeText = Obj<TextMesh>("TimeText", card.transform, 0, -1);
-            card.worldRecordText = Obj<TextMesh>("WorldRecordText", card.transform, 0, -2);
-            return card;
-        }
-
         var camera = Obj<Camera>("Main Camera", null, -5, 3, -10);
         camera.tag = "MainCamera";
         var menu = camera.gameObject.AddComponent<MainMenuScript>();
@@ -40,7 +29,7 @@ public static partial class Scenes
         var monitor = Obj("ModeMonitor", null, 7, 8, 30);
         menu.ModeMonitor = monitor;
         menu.LevelText = Obj<TextMesh>("LevelText", monitor.transform, 0, 4);
-        menu.Scorecard = Card("Scorecard", monitor.transform);
+        menu.Scorecard = Scorecard("Scorecard", monitor.transform);
         menu.leaderboardText = Obj<TextMesh>("LeaderboardText", monitor.transform, 6, 4);
         menu.menuLB = Obj("MenuLB", monitor.transform, 6, 0).transform;
         menu.leaderboardName = Obj<TextMesh>("LeaderboardName", menu.menuLB, 0, 2);
@@ -52,7 +41,7 @@ public static partial class Scenes
             Obj<MeshRenderer>("star" + i, stars, i - 3.5f);
         }
 
-        menu.wcsScorecard = Card("WorldScorecard", null);
+        menu.wcsScorecard = Scorecard("WorldScorecard", null);
         menu.ProgressIndicator = Obj<TextMesh>("ProgressIndicator", null);
         menu.unlockedParticles = Obj<ParticleEmitter>("UnlockedParticles");
         menu.ScreenUI = Obj<ScreenUIScript>("ScreenUI");

@@ -40,4 +40,20 @@ public static partial class Scenes
     {
         return Obj(name, parent, x, y, z).AddComponent<T>();
     }
+
+    // A scorecard (ScorecardScript): the best stars of a level or a world, its best time and the world record.
+    static ScorecardScript Scorecard(string name, Transform parent, float x = 0)
+    {
+        var card = Obj<ScorecardScript>(name, parent, x);
+        card.normalStar = Obj<TextMesh>("normalStar", card.transform, -1).gameObject;
+        card.timerStar = Obj<TextMesh>("timerStar", card.transform, 0).gameObject;
+        card.oneShotStar = Obj<TextMesh>("oneShotStar", card.transform, 1).gameObject;
+        card.normalStar.GetComponent<TextMesh>().text = "best: completed";
+        card.timerStar.GetComponent<TextMesh>().text = "best: in time";
+        card.oneShotStar.GetComponent<TextMesh>().text = "best: no shot wasted";
+        foreach (var star in new[] { card.normalStar, card.timerStar, card.oneShotStar }) star.SetActive(false);
+        card.timeText = Obj<TextMesh>("timeText", card.transform, 0, -1);
+        card.worldRecordText = Obj<TextMesh>("worldRecordText", card.transform, 0, -2);
+        return card;
+    }
 }

@@ -74,13 +74,27 @@ public class Boot
     // Runs a fresh session of the library in another process (this test program, started with a script name).
     public static string Session(string script, string dir)
     {
-        var info = new ProcessStartInfo("dotnet", "\"" + typeof(Boot).Assembly.Location + "\" " + script + " \"" + dir + "\"")
+        return Run(typeof(Boot).Assembly.Location, script + " \"" + dir + "\"", "");
+    }
+
+    // Runs the program as its users run it, typing the input; it prints what `show` shows.
+    public static string Host(string dir, string input, string args = "")
+    {
+        return Run(typeof(Program).Assembly.Location, "\"" + dir + "\" --quiet " + args, input);
+    }
+
+    static string Run(string dll, string args, string input)
+    {
+        var info = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + args)
         {
+            RedirectStandardInput = true,
             RedirectStandardOutput = true,
             UseShellExecute = false
         };
         using (var p = System.Diagnostics.Process.Start(info))
         {
+            p.StandardInput.Write(input);
+            p.StandardInput.Close();
             string output = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
             Assert.True(p.ExitCode == 0, output);

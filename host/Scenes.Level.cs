@@ -7,8 +7,9 @@ public static partial class Scenes
 {
     // A floor whose top is y = 0 (x -5..5, z -10..30); the Player (a 1x2x1 box) stands at (0, 1, 0) looking down +z, its gun
     // at about (0.3, 1.5, 0.5); one DudeGuy (a unit box) at (0.3, 1.5, 10) in the line of fire; the End at (0, 1, 20).
-    // Creation order is Start order: the enemy and the Frontend come before the Player, and FPSInputController last of all.
-    static void Level()
+    // Creation order is Start order: the enemy, the given level objects and the Frontend come before the Player,
+    // and FPSInputController last of all.
+    public static void Level(Action objects = null)
     {
         Obj<LevelManagerScript>("LevelManager").qualificationTime = 99;
         Box("Floor", new Vector3(0, -0.5f, 10), new Vector3(10, 1, 40));
@@ -25,6 +26,7 @@ public static partial class Scenes
         aimable.tag = "aimable";
         dude.AddComponent<DudeGuyScript>().aimable = aimable;
 
+        if (objects != null) objects();
         Frontend();
 
         var player = Obj("Player", null, 0, 1, 0);
@@ -53,7 +55,7 @@ public static partial class Scenes
     }
 
     // A box with a solid collider and a renderer.
-    static GameObject Box(string name, Vector3 position, Vector3 scale)
+    public static GameObject Box(string name, Vector3 position, Vector3 scale)
     {
         var go = Obj(name, null, position.x, position.y, position.z);
         go.transform.localScale = scale;

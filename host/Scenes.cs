@@ -23,7 +23,7 @@ public static partial class Scenes
     public static void RegisterLevels()
     {
         foreach (var levels in GameManagerScript.worldLevelHashtable.Values)
-            foreach (var level in levels) EngineHost.RegisterScene(level, Level);
+            foreach (var level in levels) EngineHost.RegisterScene(level, () => Level());
     }
 
     // A new active object under parent (or a root), at a local position.

@@ -63,6 +63,17 @@ public class Boot
         return player;
     }
 
+    // Loads a level of a world; the objects that `objects` builds join the level layout, as a level scene would hold them.
+    public static void ToLevel(string level, string world, Action objects = null)
+    {
+        if (objects != null) EngineHost.RegisterScene(level, () => Scenes.Level(objects));
+        GameManagerScript.currentWorld = world;
+        GameManagerScript.loadLevel(level);
+        Program.Frames(2);
+        Scenes.RegisterLevels();
+        Assert.Equal(level, Application.loadedLevelName);
+    }
+
     // Lets the pending saves reach the disk: the Wii U storage flushes at most once a minute, when flushing is allowed.
     public static void Flush()
     {

@@ -8,14 +8,6 @@ using zaldeLix;
 [Collection("game")]
 public class GameTests
 {
-    static void ToLevel(string level, string world)
-    {
-        GameManagerScript.currentWorld = world;
-        GameManagerScript.loadLevel(level);
-        Program.Frames(2);
-        Assert.Equal(level, Application.loadedLevelName);
-    }
-
     static void SetProgress(string level, int data, uint time)
     {
         UserProgressData.SetLevelDataForLevel(level, data);
@@ -26,12 +18,12 @@ public class GameTests
     public void World_tables_and_moving_on_from_level_to_level()
     {
         Assert.Equal(new[] { 20, 20, 22, 22, 16 }, Array.ConvertAll(new[] { "city", "village", "forest", "swamp", "mountains" }, w => GameManagerScript.worldLevelHashtable[w].Length));
-        ToLevel("jumping", "city");
+        Boot.ToLevel("jumping", "city");
         Assert.True(GameManagerScript.gotoNextLevel());
         Program.Frames(1);
         Assert.Equal("shooting", Application.loadedLevelName);
 
-        ToLevel("thewaydown", "city");
+        Boot.ToLevel("thewaydown", "city");
         Assert.True(GameManagerScript.gotoNextLevel());
         Program.Frames(1);
         Assert.Equal("mainmenu", Application.loadedLevelName);
@@ -96,7 +88,7 @@ public class GameTests
     public void Reaching_the_end_stores_the_level_result_only_when_every_enemy_is_defeated()
     {
         SetProgress("straightshooting", 0, 999999);
-        ToLevel("straightshooting", "city");
+        Boot.ToLevel("straightshooting", "city");
         Assert.Equal(GameState.gsPlaying, LevelManagerScript.gameState);
         Assert.Equal(1, LevelManagerScript.numEnemies);
 
@@ -112,7 +104,7 @@ public class GameTests
         LevelManagerScript.startPlaying();
         Assert.Equal(GameState.gsFinished, LevelManagerScript.gameState);
 
-        ToLevel("straightshooting", "city");
+        Boot.ToLevel("straightshooting", "city");
         Program.Frames(30);
         LevelManagerScript.enemiesDefeated = LevelManagerScript.numEnemies;
         LevelManagerScript.bulletsWasted = 1;
@@ -121,7 +113,7 @@ public class GameTests
         int best = GameManagerScript.getTimeForLevel("straightshooting");
         Assert.InRange(best, 40, 60);
 
-        ToLevel("straightshooting", "city");
+        Boot.ToLevel("straightshooting", "city");
         Program.Frames(60);
         LevelManagerScript.enemiesDefeated = LevelManagerScript.numEnemies;
         LevelManagerScript.exitReached();
@@ -137,7 +129,7 @@ public class GameTests
         foreach (var level in GameManagerScript.worldLevelHashtable["city"]) SetProgress(level, 1 | 2 | 4, 100);
         SetProgress("jumpad", 1, 100);
         foreach (var secret in new[] { "GUNPART2", "GUNPART3", "GUNPART4", "GUNPART5", "PEARLDAGGER" }) UserProgressData.SetSecretUnlocked(secret);
-        ToLevel("jumping", "city");
+        Boot.ToLevel("jumping", "city");
         Assert.True(GameManagerScript.player.isInActiveGameplay);
 
         GameManagerScript.checkWorldCompletion();
@@ -158,7 +150,7 @@ public class GameTests
     [Fact]
     public void A_shot_buys_a_pooled_bullet_that_defeats_the_enemy_and_is_refunded()
     {
-        ToLevel("twotier", "city");
+        Boot.ToLevel("twotier", "city");
         var dude = GameObject.Find("DudeGuy").GetComponent<DudeGuyScript>();
         Assert.Same(dude.aimable, LevelManagerScript.autoAimSnap());
         var player = LevelManagerScript.player.transform;

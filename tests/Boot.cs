@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
 using zaldeLix;
+using zaldeLix.Helpers;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 [assembly: TestCollectionOrderer("LibraryFirst", "Tests")]
@@ -72,6 +74,30 @@ public class Boot
         Program.Frames(2);
         Scenes.RegisterLevels();
         Assert.Equal(level, Application.loadedLevelName);
+    }
+
+    // Plays on a fresh save (a guest's progress starts with no gun part), then brings the signed-in player's progress back.
+    public static void OnAFreshSave(Action play)
+    {
+        var player = GameManagerScript.player;
+        player.InitializeAsGuest();
+        try
+        {
+            UserProgressData.LoadProgress(player, c => { });
+            play();
+        }
+        finally
+        {
+            player.Initialize(c => { });
+            UserProgressData.LoadProgress(player, c => { });
+        }
+    }
+
+    // The Wii U process helper raising one of its events (OnSuspend, OnResume, OnConstrain), as the system would.
+    public static void RaiseProcessEvent(string name)
+    {
+        var helper = Registry.Get("WiiUProcessHelper");
+        typeof(ProcessHelper).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(helper, null);
     }
 
     // Lets the pending saves reach the disk: the Wii U storage flushes at most once a minute, when flushing is allowed.

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -227,8 +226,6 @@ public class LibraryTests
     [Fact]
     public void Suspend_and_resume_from_the_process_helper_reach_the_process_events()
     {
-        var helper = (ProcessHelper)Registry.Get("WiiUProcessHelper");
-        Action<string> raise = name => typeof(ProcessHelper).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(helper, null);
         string seen = "";
         Action suspend = () => seen += "suspend ", resume = () => seen += "resume ", constrain = () => seen += "constrain ";
         zaldeLix.Process.onSuspend += suspend;
@@ -236,15 +233,15 @@ public class LibraryTests
         zaldeLix.Process.onConstrain += constrain;
         try
         {
-            raise("OnSuspend");
+            Boot.RaiseProcessEvent("OnSuspend");
             Assert.False(zaldeLix.Process.isRunning);
             Assert.Equal(zaldeLix.Process.ExecutionState.Suspending, zaldeLix.Process.executionState);
             zaldeLix.Process.ReadyToSuspend();
             Assert.Equal(zaldeLix.Process.ExecutionState.Suspended, zaldeLix.Process.executionState);
-            raise("OnResume");
+            Boot.RaiseProcessEvent("OnResume");
             Assert.True(zaldeLix.Process.isRunning);
             // The Wii U helper never reports a constrained process, so a constrain changes nothing.
-            raise("OnConstrain");
+            Boot.RaiseProcessEvent("OnConstrain");
             Assert.True(zaldeLix.Process.isRunning && !zaldeLix.Process.isConstrained);
             Assert.Equal("suspend resume ", seen);
         }

@@ -17,7 +17,7 @@ public class CharacterMotor : MonoBehaviour {
 
 	CharacterController controller;
 	Vector3 velocity;
-	bool grounded;
+	bool grounded, onBlueFloor;
 	float frozenTimer;
 	FreezingScript frozenOn;
 
@@ -30,8 +30,10 @@ public class CharacterMotor : MonoBehaviour {
 		if(grounded && inputJump && frozenTimer <= 0) velocity.y = Mathf.Sqrt(2 * jumpHeight * gravity);
 		velocity.y = Mathf.Max(velocity.y - gravity * Time.deltaTime, -maxFallSpeed);
 
+		onBlueFloor = false;
 		CollisionFlags flags = controller.Move(velocity * Time.deltaTime);
 		grounded = (flags & CollisionFlags.Below) != 0;
+		if(grounded && !onBlueFloor) frozenOn = null;
 		if(grounded && velocity.y < 0 || (flags & CollisionFlags.Above) != 0 && velocity.y > 0) velocity.y = 0;
 
 		if(frozenTimer > 0){
@@ -49,11 +51,13 @@ public class CharacterMotor : MonoBehaviour {
 		if(dude != null && below) dude.step(transform.position);
 		IcicleScript icicle = hit.gameObject.GetComponent("IcicleScript") as IcicleScript;
 		if(icicle != null) icicle.trigger();
-		if(below && hit.gameObject.tag != "bluefloor") frozenOn = null;
-		if(below && hit.gameObject.tag == "bluefloor" && frozenOn == null){
-			frozenOn = hit.gameObject.GetComponent("FreezingScript") as FreezingScript;
-			frozenOn.freeze(freezeTime);
-			frozenTimer = freezeTime;
+		if(below && hit.gameObject.tag == "bluefloor"){
+			onBlueFloor = true;
+			if(frozenOn == null){
+				frozenOn = hit.gameObject.GetComponent("FreezingScript") as FreezingScript;
+				frozenOn.freeze(freezeTime);
+				frozenTimer = freezeTime;
+			}
 		}
 	}
 

@@ -108,39 +108,37 @@ namespace UnityEngine
         public static string[] GetJoystickNames() { return new string[0]; }
     }
 
-    // Kept in a file under persistentDataPath, written on Save and on quit.
+    // Kept in a file under persistentDataPath, written on Save and on quit. The project sets strings only.
     public sealed class PlayerPrefs
     {
-        static Dictionary<string, object> prefs;
+        static Dictionary<string, string> prefs;
 
         static string file { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"); } }
 
-        static Dictionary<string, object> all
+        static Dictionary<string, string> all
         {
             get
             {
                 if (prefs != null) return prefs;
-                prefs = new Dictionary<string, object>();
+                prefs = new Dictionary<string, string>();
                 if (File.Exists(file))
                     foreach (var line in File.ReadAllLines(file))
                     {
                         var p = line.Split('\t');
-                        if (p.Length != 3) continue;
-                        string key = Encoding.UTF8.GetString(Convert.FromBase64String(p[0]));
-                        string value = Encoding.UTF8.GetString(Convert.FromBase64String(p[2]));
-                        prefs[key] = p[1] == "i" ? int.Parse(value) : p[1] == "f" ? float.Parse(value, System.Globalization.CultureInfo.InvariantCulture) : (object)value;
+                        if (p.Length == 2) prefs[decode(p[0])] = decode(p[1]);
                     }
                 return prefs;
             }
         }
 
+        static string encode(string s) { return Convert.ToBase64String(Encoding.UTF8.GetBytes(s)); }
+        static string decode(string s) { return Encoding.UTF8.GetString(Convert.FromBase64String(s)); }
+
         public static void SetString(string key, string value) { all[key] = value; }
-        public static void SetInt(string key, int value) { all[key] = value; }
-        public static void SetFloat(string key, float value) { all[key] = value; }
         public static string GetString(string key) { return GetString(key, ""); }
-        public static string GetString(string key, string defaultValue) { object v; return all.TryGetValue(key, out v) && v is string s ? s : defaultValue; }
-        public static int GetInt(string key, int defaultValue) { object v; return all.TryGetValue(key, out v) && v is int i ? i : defaultValue; }
-        public static float GetFloat(string key, float defaultValue) { object v; return all.TryGetValue(key, out v) && v is float f ? f : defaultValue; }
+        public static string GetString(string key, string defaultValue) { string v; return all.TryGetValue(key, out v) ? v : defaultValue; }
+        public static int GetInt(string key, int defaultValue) { return defaultValue; }
+        public static float GetFloat(string key, float defaultValue) { return defaultValue; }
         public static bool HasKey(string key) { return all.ContainsKey(key); }
         public static void DeleteAll() { all.Clear(); }
 
@@ -148,12 +146,7 @@ namespace UnityEngine
         {
             if (prefs == null) return;
             var lines = new List<string>();
-            foreach (var kv in prefs)
-            {
-                string type = kv.Value is int ? "i" : kv.Value is float ? "f" : "s";
-                string value = kv.Value is float f ? f.ToString("R", System.Globalization.CultureInfo.InvariantCulture) : kv.Value.ToString();
-                lines.Add(Convert.ToBase64String(Encoding.UTF8.GetBytes(kv.Key)) + "\t" + type + "\t" + Convert.ToBase64String(Encoding.UTF8.GetBytes(value)));
-            }
+            foreach (var kv in prefs) lines.Add(encode(kv.Key) + "\t" + encode(kv.Value));
             Directory.CreateDirectory(Application.persistentDataPath);
             File.WriteAllLines(file, lines);
         }

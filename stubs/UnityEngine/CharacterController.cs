@@ -1,4 +1,6 @@
-// Stand-in for Unity's CharacterController, plain: Move moves its transform one axis at a time and stops at solid colliders.
+// Stand-in for Unity's CharacterController, plain: Move moves its transform one axis at a time and stops where it touches
+// a solid collider, reporting each collider it touches with OnControllerColliderHit; when it begins to touch a collider and
+// either of the two has a Rigidbody, both objects get OnCollisionEnter (as Physics sends for a Rigidbody that meets it).
 using System;
 using System.Collections.Generic;
 
@@ -6,29 +8,64 @@ namespace UnityEngine
 {
     public class CharacterController : Collider
     {
-        public CollisionFlags collisionFlags { get; private set; }
-        public bool isGrounded { get { return (collisionFlags & CollisionFlags.Below) != 0; } }
+        // How far short of a collider a move stops, so the box rests on a floor or against a wall without overlapping it.
+        const float skin = 0.001f;
 
-        // Moves one axis at a time; an axis that would enter a solid collider is not moved, and the hit is reported.
+
+        HashSet<Collider> touching = new HashSet<Collider>();
+
+        // Moves one axis at a time; on each axis it stops at the nearest solid collider in its way (one it already stands
+        // inside does not hold it), and every collider it then touches is hit.
         public CollisionFlags Move(Vector3 motion)
         {
-            collisionFlags = CollisionFlags.None;
+            var collisionFlags = CollisionFlags.None;
             var hits = new List<ControllerColliderHit>();
+            var touched = new HashSet<Collider>();
             for (int axis = 0; axis < 3; axis++)
             {
                 if (motion[axis] == 0) continue;
+                float sign = Math.Sign(motion[axis]), travel = Math.Abs(motion[axis]);
+                Vector3 min, max;
+                bounds(out min, out max);
+                var ahead = new List<(Collider collider, float gap)>();
+                float nearest = float.MaxValue;
+                foreach (var c in EngineHost.components)
+                {
+                    var other = c as Collider;
+                    if (other == null || other == this || !other.live || other.isTrigger || other.transform.root == transform.root) continue;
+                    Vector3 omin, omax;
+                    other.bounds(out omin, out omax);
+                    bool across = true;
+                    for (int i = 0; i < 3; i++)
+                        if (i != axis && !(min[i] < omax[i] && omin[i] < max[i])) across = false;
+                    float gap = sign > 0 ? omin[axis] - max[axis] : min[axis] - omax[axis];
+                    if (!across || gap < -skin) continue;
+                    ahead.Add((other, gap));
+                    nearest = Math.Min(nearest, gap);
+                }
+                if (nearest - skin < travel)
+                {
+                    travel = Math.Max(0, nearest - skin);
+                    Vector3 normal = Vector3.zero;
+                    normal[axis] = -sign;
+                    collisionFlags |= axis != 1 ? CollisionFlags.Sides : sign < 0 ? CollisionFlags.Below : CollisionFlags.Above;
+                    foreach (var a in ahead)
+                        if (a.gap <= nearest + skin && touched.Add(a.collider))
+                            hits.Add(new ControllerColliderHit(this, a.collider, normal, motion.normalized));
+                }
                 Vector3 step = Vector3.zero;
-                step[axis] = motion[axis];
+                step[axis] = sign * travel;
                 transform.position += step;
-                Collider blocker = Physics.solidOverlap(this);
-                if (blocker == null) continue;
-                transform.position -= step;
-                Vector3 normal = Vector3.zero;
-                normal[axis] = -Math.Sign(motion[axis]);
-                collisionFlags |= axis != 1 ? CollisionFlags.Sides : motion.y < 0 ? CollisionFlags.Below : CollisionFlags.Above;
-                hits.Add(new ControllerColliderHit(this, blocker, normal, motion.normalized));
             }
             foreach (var hit in hits) Physics.send(this, "OnControllerColliderHit", hit);
+            foreach (var hit in hits)
+                if (!touching.Contains(hit.collider) && (GetComponent<Rigidbody>() != null || hit.collider.GetComponent<Rigidbody>() != null))
+                {
+                    var contacts = new[] { new ContactPoint { point = hit.point, normal = hit.normal } };
+                    Physics.send(this, "OnCollisionEnter", new Collision { collider = hit.collider, contacts = contacts });
+                    Physics.send(hit.collider, "OnCollisionEnter", new Collision { collider = this, contacts = contacts });
+                }
+            touching = touched;
             return collisionFlags;
         }
     }

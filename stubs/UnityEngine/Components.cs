@@ -6,20 +6,19 @@ namespace UnityEngine
 {
     public class Material : Object
     {
-        readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+        readonly Dictionary<string, Color> properties = new Dictionary<string, Color>();
 
         public Material() { }
         public Material(Material source)
         {
             name = source.name;
-            properties = new Dictionary<string, object>(source.properties);
+            properties = new Dictionary<string, Color>(source.properties);
         }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Color GetColor(string propertyName) { object v; return properties.TryGetValue(propertyName, out v) ? (Color)v : Color.white; }
+        public Color GetColor(string propertyName) { Color v; return properties.TryGetValue(propertyName, out v) ? v : Color.white; }
         public void SetColor(string propertyName, Color color) { properties[propertyName] = color; }
-        public float GetFloat(string propertyName) { object v; return properties.TryGetValue(propertyName, out v) ? (float)v : 0f; }
-        public void SetFloat(string propertyName, float value) { properties[propertyName] = value; }
+        public float GetFloat(string propertyName) { return 0f; }
     }
 
     // Like Unity, .material gives this renderer its own copy of the shared material on first use.
@@ -29,7 +28,6 @@ namespace UnityEngine
         bool ownsMaterial;
 
         public bool enabled { get; set; } = true;
-        public Material sharedMaterial { get { return _material; } set { _material = value; ownsMaterial = false; } }
         public Material material
         {
             get
@@ -83,10 +81,9 @@ namespace UnityEngine
         public float spatialBlend { get; set; }
         public float volume { get; set; } = 1f;
         public bool isPlaying { get; private set; }
-        public AudioClip lastPlayed { get; private set; }
 
-        public void Play() { isPlaying = clip != null; lastPlayed = clip; }
-        public void PlayOneShot(AudioClip clip) { lastPlayed = clip; }
+        public void Play() { isPlaying = clip != null; }
+        public void PlayOneShot(AudioClip clip) { }
         public void Stop() { isPlaying = false; }
     }
 

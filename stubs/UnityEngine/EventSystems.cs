@@ -15,9 +15,7 @@ namespace UnityEngine.EventSystems
 
     public abstract class AbstractEventData
     {
-        protected bool m_Used;
-        public virtual bool used { get { return m_Used; } }
-        public virtual void Use() { m_Used = true; }
+        public virtual bool used { get { return false; } }
     }
 
     public class BaseEventData : AbstractEventData
@@ -92,7 +90,8 @@ namespace UnityEngine.EventSystems
 
         protected virtual void Update()
         {
-            if (current != this) return;
+            if (current != this && current != null) return;
+            current = this;
             var modules = new List<BaseInputModule>();
             foreach (var c in gameObject.components)
                 if (c is BaseInputModule m && m.enabled) modules.Add(m);

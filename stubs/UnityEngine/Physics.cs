@@ -1,6 +1,7 @@
 // Stand-in for Unity's physics, plain: every collider is the unit box of its transform; raycasts test those boxes;
 // a Rigidbody moves by its velocity each frame; overlapping colliders send OnTriggerEnter/Stay/Exit (either is a trigger)
-// or OnCollisionEnter to both objects; CharacterController.Move moves its transform and stops at solid colliders.
+// or, when one of them has a Rigidbody, OnCollisionEnter to both objects; CharacterController.Move moves its transform and
+// stops at solid colliders.
 using System;
 using System.Collections.Generic;
 
@@ -70,7 +71,6 @@ namespace UnityEngine
     {
         public Vector3 velocity { get; set; }
         public bool freezeRotation { get; set; }
-        public bool isKinematic { get; set; }
     }
 
     public struct ContactPoint
@@ -114,7 +114,6 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; internal set; }
         public Transform transform { get { return collider == null ? null : collider.transform; } }
-        public Rigidbody rigidbody { get { return collider == null ? null : collider.GetComponent<Rigidbody>(); } }
     }
 
     public class Physics
@@ -151,14 +150,6 @@ namespace UnityEngine
             return hitInfo.collider != null;
         }
 
-        internal static Collider solidOverlap(Collider mover)
-        {
-            foreach (var c in EngineHost.components)
-                if (c is Collider other && other.live && !other.isTrigger && other.transform.root != mover.transform.root && mover.overlaps(other))
-                    return other;
-            return null;
-        }
-
         // One physics step per frame: rigidbodies move, then contacts between a moving body and the other colliders.
         internal static void step()
         {
@@ -184,7 +175,8 @@ namespace UnityEngine
                 bool trigger = pair.Item1.isTrigger || pair.Item2.isTrigger;
                 bool was = touching.Contains(pair) || touching.Contains((pair.Item2, pair.Item1));
                 if (trigger) contact(pair, was ? "OnTriggerStay" : "OnTriggerEnter");
-                else if (!was && !(pair.Item1 is CharacterController)) collide(pair.Item1, pair.Item2);
+                // A CharacterController walking into things gets OnControllerColliderHit; a Rigidbody that meets it collides.
+                else if (!was && (body(pair.Item1) || body(pair.Item2))) collide(pair.Item1, pair.Item2);
             }
             foreach (var pair in touching)
                 if (!now.Contains(pair) && !now.Contains((pair.Item2, pair.Item1)) && (pair.Item1.isTrigger || pair.Item2.isTrigger)
@@ -193,6 +185,8 @@ namespace UnityEngine
             touching.Clear();
             touching.UnionWith(now);
         }
+
+        static bool body(Collider c) { return c.GetComponent<Rigidbody>() != null; }
 
         static void contact((Collider, Collider) pair, string message)
         {

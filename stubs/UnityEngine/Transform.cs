@@ -40,8 +40,6 @@ namespace UnityEngine
         }
 
         public Transform root { get { return _parent == null ? this : _parent.root; } }
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
 
         public Vector3 position
         {
@@ -91,8 +89,6 @@ namespace UnityEngine
         {
             localRotation = localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
         }
-
-        public void Translate(Vector3 translation) { position += TransformDirection(translation); }
 
         // Direct children by name; a path "a/b" goes down one level per part.
         public Transform Find(string name)

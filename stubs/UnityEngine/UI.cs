@@ -44,8 +44,6 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour, IMoveHandler
     {
-        public bool interactable = true;
-
         public virtual void OnMove(AxisEventData eventData)
         {
             Vector3 dir = eventData.moveDir == MoveDirection.Left ? Vector3.left : eventData.moveDir == MoveDirection.Right ? Vector3.right
@@ -56,7 +54,7 @@ namespace UnityEngine.UI
             foreach (var c in EngineHost.components.ToArray())
             {
                 var s = c as Selectable;
-                if (s == null || s == this || !s.interactable || !s.isActiveAndEnabled) continue;
+                if (s == null || s == this || !s.isActiveAndEnabled) continue;
                 Vector3 d = s.transform.position - transform.position;
                 if (Vector3.Dot(d, dir) <= 0) continue;
                 if (d.sqrMagnitude < best) { best = d.sqrMagnitude; next = s; }
@@ -71,7 +69,7 @@ namespace UnityEngine.UI
 
         public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
 
-        public virtual void OnSubmit(BaseEventData eventData) { if (interactable) onClick.Invoke(); }
+        public virtual void OnSubmit(BaseEventData eventData) { onClick.Invoke(); }
     }
 
     public class Slider : Selectable
@@ -82,7 +80,6 @@ namespace UnityEngine.UI
 
         public float minValue { get { return _min; } set { _min = value; this.value = _value; } }
         public float maxValue { get { return _max; } set { _max = value; this.value = _value; } }
-        public bool wholeNumbers;
         public SliderEvent onValueChanged { get; } = new SliderEvent();
 
         public float value
@@ -90,7 +87,7 @@ namespace UnityEngine.UI
             get { return _value; }
             set
             {
-                float v = Mathf.Clamp(wholeNumbers ? Mathf.Round(value) : value, minValue, maxValue);
+                float v = Mathf.Clamp(value, minValue, maxValue);
                 if (v == _value) return;
                 _value = v;
                 onValueChanged.Invoke(v);
@@ -99,7 +96,7 @@ namespace UnityEngine.UI
 
         public override void OnMove(AxisEventData eventData)
         {
-            float step = wholeNumbers ? 1f : (maxValue - minValue) * 0.1f;
+            float step = (maxValue - minValue) * 0.1f;
             if (eventData.moveDir == MoveDirection.Left) value -= step;
             else if (eventData.moveDir == MoveDirection.Right) value += step;
             else base.OnMove(eventData);

@@ -1,0 +1,117 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.WiiU;
+using Xunit;
+
+// The gun in the player's hands and the enemies that shoot back, driven through the GamePad and the level's own scripts.
+[Collection("game")]
+public class ShootingTests
+{
+    static Transform Gun { get { return LevelManagerScript.gun.transform; } }
+
+    // Holds a GamePad button down for some frames.
+    static void Hold(GamePadButton button, int frames)
+    {
+        Program.held = button;
+        Program.Frames(frames);
+        Program.held = 0;
+        Program.Frames(1);
+    }
+
+    // The gun colour after each d-pad press.
+    static int[] Colors(params string[] presses)
+    {
+        return presses.Select(p => { Program.Command(p); return UserProgressData.GetGunColor(); }).ToArray();
+    }
+
+    [Fact]
+    public void ZR_and_A_fire_bought_bullets_L_snaps_onto_the_enemy_and_the_dpad_cycles_the_unlocked_gun_colours()
+    {
+        Boot.ToLevel("twotier", "city");
+        var dude = GameObject.Find("DudeGuy").GetComponent<DudeGuyScript>();
+        // Turned 30 degrees away, the shot misses and stays bought.
+        LevelManagerScript.player.transform.Rotate(0, 30, 0);
+        Program.Command("zr");
+        Program.Frames(40);
+        Assert.Equal(1, dude.state);
+        Assert.Equal(1, LevelManagerScript.bulletsPurchased);
+        Assert.Equal(1, LevelManagerScript.bulletsWasted);
+
+        // Holding L turns the player onto the DudeGuy; the shot from A defeats it and is refunded.
+        Hold(GamePadButton.L, 15);
+        Assert.InRange(Vector3.Angle(Gun.forward, dude.aimable.transform.position - Gun.position), 0f, 1f);
+        Program.Command("a");
+        Program.Frames(40);
+        Assert.Equal(0, dude.state);
+        Assert.Equal(2, LevelManagerScript.bulletsPurchased);
+        Assert.Equal(1, LevelManagerScript.bulletsWasted);
+
+        // Down and up go round the colours of the unlocked gun parts (GUNPARTn gives colour n - 1), and the buckle shows it.
+        Boot.OnAFreshSave(() =>
+        {
+            UserProgressData.SetSecretUnlocked("GUNPART3");
+            UserProgressData.SetSecretUnlocked("GUNPART5");
+            Assert.Equal(new[] { 2, 4, 0, 4 }, Colors("down", "down", "down", "up"));
+            var gun = LevelManagerScript.gun;
+            Assert.Equal(gun.buckleMaterials[4].color, gun.buckleFront.GetComponent<Renderer>().material.color);
+        });
+    }
+
+    static int Attempts { get { return GameManagerScript.player.GetStat("StatTotalAttempts", 0); } }
+
+    // Loads a level with one shooter: an enemy bullet flies, and its hit restarts the level for a bullet.
+    static void ShootsThePlayer(Action shooter)
+    {
+        int attempts = Attempts;
+        Boot.ToLevel("twotier", "city", shooter);
+        bool fired = false;
+        for (int i = 0; i < 300 && Attempts == attempts; i++)
+        {
+            Program.Frames(1);
+            fired |= LevelManagerScript.bullets.Any(b => b.gameObject.activeSelf && !b.refundable);
+        }
+        Assert.True(fired);
+        Assert.Equal(attempts + 1, Attempts);
+        Assert.Equal(CauseOfDeath.codBullet, LevelManagerScript.causeOfDeath);
+    }
+
+    static GameObject DudeTurret(Vector3 position, Transform parent = null)
+    {
+        var turret = Scenes.Box("DudeTurret", position, Vector3.one);
+        turret.transform.parent = parent;
+        turret.tag = "enemy";
+        turret.AddComponent<AudioSource>();
+        turret.AddComponent<DudeTurretScript>().hurtSounds = new[] { new AudioClip() };
+        return turret;
+    }
+
+    // The player's head is at (0, 1.8, 0), inside the top of the player's box.
+    [Fact]
+    public void Turrets_one_shots_and_drones_fire_at_the_player_and_a_hit_restarts_the_level()
+    {
+        ShootsThePlayer(() => DudeTurret(new Vector3(-3, 1.8f, 4)));
+        // A TurretScript must see the Head itself: it looks down from above.
+        ShootsThePlayer(() =>
+        {
+            var turret = Scenes.Box("Turret", new Vector3(0, 8, 3), Vector3.one);
+            Scenes.Obj("AutoGun", turret.transform);
+            turret.AddComponent<TurretScript>();
+        });
+        ShootsThePlayer(() =>
+        {
+            var oneShot = Scenes.Obj<OneShotScript>("OneShot", null, 3, 1.8f, 4);
+            oneShot.gameObject.AddComponent<Renderer>();
+            oneShot.transform.LookAt(new Vector3(0, 1.8f, 0));
+        });
+        // A drone behind a wall carries its DudeTurret out into sight, flying toward a point beside the player.
+        ShootsThePlayer(() =>
+        {
+            Scenes.Box("Wall", new Vector3(0, 1.5f, 4), new Vector3(2, 3, 0.5f));
+            var drone = Scenes.Obj<DroneScript>("Drone", null, 0, 1.8f, 8);
+            drone.displacement = new Vector3(4, 0, 4);
+            Scenes.Obj("helicopterRotor", drone.transform, 0, 0.6f, 0);
+            DudeTurret(drone.transform.position, drone.transform);
+        });
+    }
+}

@@ -5,7 +5,6 @@ using UnityEngine;
 using static zaldeLix.Players;
 using UnityEngine.EventSystems;
 
-
 public class MouseLook : MonoBehaviour
 {
 	public RotaionAxes axes = RotaionAxes.MouseXAndY;

@@ -45,15 +45,12 @@ public static partial class Scenes
     static ScorecardScript Scorecard(string name, Transform parent, float x = 0)
     {
         var card = Obj<ScorecardScript>(name, parent, x);
-        card.normalStar = Obj<TextMesh>("normalStar", card.transform, -1).gameObject;
-        card.timerStar = Obj<TextMesh>("timerStar", card.transform, 0).gameObject;
-        card.oneShotStar = Obj<TextMesh>("oneShotStar", card.transform, 1).gameObject;
-        card.normalStar.GetComponent<TextMesh>().text = "best: completed";
-        card.timerStar.GetComponent<TextMesh>().text = "best: in time";
-        card.oneShotStar.GetComponent<TextMesh>().text = "best: no shot wasted";
+        card.normalStar = Text("normalStar", card.transform, "best: completed", -1).gameObject;
+        card.timerStar = Text("timerStar", card.transform, "best: in time").gameObject;
+        card.oneShotStar = Text("oneShotStar", card.transform, "best: no shot wasted", 1).gameObject;
         foreach (var star in new[] { card.normalStar, card.timerStar, card.oneShotStar }) star.SetActive(false);
-        card.timeText = Obj<TextMesh>("timeText", card.transform, 0, -1);
-        card.worldRecordText = Obj<TextMesh>("worldRecordText", card.transform, 0, -2);
+        card.timeText = Text("timeText", card.transform, "", 0, -1);
+        card.worldRecordText = Text("worldRecordText", card.transform, "", 0, -2);
         return card;
     }
 }

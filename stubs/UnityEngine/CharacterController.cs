@@ -59,12 +59,8 @@ namespace UnityEngine
             }
             foreach (var hit in hits) Physics.send(this, "OnControllerColliderHit", hit);
             foreach (var hit in hits)
-                if (!touching.Contains(hit.collider) && (GetComponent<Rigidbody>() != null || hit.collider.GetComponent<Rigidbody>() != null))
-                {
-                    var contacts = new[] { new ContactPoint { point = hit.point, normal = hit.normal } };
-                    Physics.send(this, "OnCollisionEnter", new Collision { collider = hit.collider, contacts = contacts });
-                    Physics.send(hit.collider, "OnCollisionEnter", new Collision { collider = this, contacts = contacts });
-                }
+                if (!touching.Contains(hit.collider) && (Physics.body(this) || Physics.body(hit.collider)))
+                    Physics.collide(this, hit.collider, new ContactPoint { point = hit.point, normal = hit.normal });
             touching = touched;
             return collisionFlags;
         }

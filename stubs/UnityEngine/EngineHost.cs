@@ -220,9 +220,9 @@ namespace UnityEngine
             var copied = new List<Component>();
             var copy = copyTree(source.transform, map, copied);
             copy.name = source.name + "(Clone)";
-            foreach (var c in copied)
-                if (c is MonoBehaviour)
-                    foreach (var f in serializedFields(c.GetType())) f.SetValue(c, remap(f.GetValue(c), map));
+            foreach (var pair in map)
+                if (pair.Key is MonoBehaviour)
+                    foreach (var f in serializedFields(pair.Key.GetType())) f.SetValue(pair.Value, remap(f.GetValue(pair.Key), map));
             if (!loadingScene)
                 foreach (var c in copied)
                     if (!c.destroyed && c.gameObject.activeInHierarchy) Awaken(c);

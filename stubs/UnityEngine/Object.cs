@@ -167,11 +167,10 @@ namespace UnityEngine
             return coroutine;
         }
 
-        // Only the fields Unity would serialize are copied; the rest keep the values a new instance has.
+        // A new instance: Instantiate copies the fields Unity would serialize; the rest keep the values a new instance has.
         internal override Component copy()
         {
             var c = (Component)Activator.CreateInstance(GetType(), true);
-            foreach (var f in EngineHost.serializedFields(GetType())) f.SetValue(c, f.GetValue(this));
             ((Behaviour)c).enabled = enabled;
             return c;
         }

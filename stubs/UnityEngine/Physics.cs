@@ -161,7 +161,7 @@ namespace UnityEngine
             foreach (var c in all)
             {
                 var mover = c as Collider;
-                if (mover == null || !mover.live || (mover.GetComponent<Rigidbody>() == null && !(mover is CharacterController))) continue;
+                if (mover == null || !mover.live || (!body(mover) && !(mover is CharacterController))) continue;
                 foreach (var o in all)
                 {
                     var other = o as Collider;
@@ -176,7 +176,8 @@ namespace UnityEngine
                 bool was = touching.Contains(pair) || touching.Contains((pair.Item2, pair.Item1));
                 if (trigger) contact(pair, was ? "OnTriggerStay" : "OnTriggerEnter");
                 // A CharacterController walking into things gets OnControllerColliderHit; a Rigidbody that meets it collides.
-                else if (!was && (body(pair.Item1) || body(pair.Item2))) collide(pair.Item1, pair.Item2);
+                else if (!was && (body(pair.Item1) || body(pair.Item2)))
+                    collide(pair.Item1, pair.Item2, new ContactPoint { point = (pair.Item1.transform.position + pair.Item2.transform.position) * 0.5f, normal = (pair.Item1.transform.position - pair.Item2.transform.position).normalized });
             }
             foreach (var pair in touching)
                 if (!now.Contains(pair) && !now.Contains((pair.Item2, pair.Item1)) && (pair.Item1.isTrigger || pair.Item2.isTrigger)
@@ -186,7 +187,7 @@ namespace UnityEngine
             touching.UnionWith(now);
         }
 
-        static bool body(Collider c) { return c.GetComponent<Rigidbody>() != null; }
+        internal static bool body(Collider c) { return c.GetComponent<Rigidbody>() != null; }
 
         static void contact((Collider, Collider) pair, string message)
         {
@@ -194,10 +195,10 @@ namespace UnityEngine
             send(pair.Item2, message, pair.Item1);
         }
 
-        static void collide(Collider a, Collider b)
+        // OnCollisionEnter to both objects, at one contact point.
+        internal static void collide(Collider a, Collider b, ContactPoint contact)
         {
-            Vector3 point = (a.transform.position + b.transform.position) * 0.5f;
-            var contacts = new[] { new ContactPoint { point = point, normal = (a.transform.position - b.transform.position).normalized } };
+            var contacts = new[] { contact };
             send(a, "OnCollisionEnter", new Collision { collider = b, contacts = contacts });
             send(b, "OnCollisionEnter", new Collision { collider = a, contacts = contacts });
         }

@@ -5,7 +5,7 @@ using UnityEngine;
 // credits (§2.4, §2.5), and the prefabs that Resources.Load must find with their components (§3).
 public static partial class Scenes
 {
-    // A floor whose top is y = 0 (x -5..5, z -10..30); the Player (a 1x2x1 box) stands at (0, 1, 0) looking down +z, its gun
+    // A floor whose top is y = 0 (x -5..5, z -10..30); the Player (a 1x2x1 box on layer 8) stands at (0, 1, 0) looking down +z, its gun
     // at about (0.3, 1.5, 0.5); one DudeGuy (a unit box) at (0.3, 1.5, 10) in the line of fire; the End at (0, 1, 20).
     // Creation order is Start order: the enemy, the given level objects and the Frontend come before the Player,
     // and FPSInputController last of all.
@@ -31,6 +31,7 @@ public static partial class Scenes
 
         var player = Obj("Player", null, 0, 1, 0);
         player.tag = "Player";
+        player.layer = 8;
         player.transform.localScale = new Vector3(1, 2, 1);
         player.AddComponent<CharacterController>();
         player.AddComponent<CharacterMotor>();

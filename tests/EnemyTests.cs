@@ -123,6 +123,18 @@ public class EnemyTests
     }
 
     [Fact]
+    public void An_undefeated_DudeGuy_stops_the_player_walking_into_it()
+    {
+        Boot.ToLevel("twotier", "city");
+        var player = LevelManagerScript.player.transform;
+        Program.lStick = new Vector2(0, 1);
+        Program.Frames(240);
+        Program.lStick = Vector2.zero;
+        // The DudeGuy's box begins at z = 9.5, a little nearer as it turns to the player; the player's is 1 deep.
+        Assert.InRange(player.position.z, 8.5f, 9.0f);
+    }
+
+    [Fact]
     public void A_LaserDude_kills_the_player_when_its_turning_beam_reaches_them()
     {
         Boot.ToLevel("twotier", "city", () =>

@@ -60,20 +60,61 @@ public class ShootingTests
 
     static int Attempts { get { return GameManagerScript.player.GetStat("StatTotalAttempts", 0); } }
 
-    // Loads a level with one shooter: an enemy bullet flies, and its hit restarts the level for a bullet.
-    static void ShootsThePlayer(Action shooter)
+    static bool EnemyBulletFlies { get { return LevelManagerScript.bullets.Any(b => b.gameObject.activeSelf && !b.refundable); } }
+
+    // Loads a level with one shooter: an enemy bullet flies, and its hit restarts the level for a bullet. With `walk`, the
+    // shooter holds fire while the player stands, and the player then walks forward.
+    static void ShootsThePlayer(Action shooter, bool walk = false)
     {
         int attempts = Attempts;
         Boot.ToLevel("twotier", "city", shooter);
+        if (walk)
+        {
+            Program.Frames(60);
+            Assert.False(EnemyBulletFlies);
+            Program.lStick = new Vector2(0, 1);
+        }
         bool fired = false;
         for (int i = 0; i < 300 && Attempts == attempts; i++)
         {
             Program.Frames(1);
-            fired |= LevelManagerScript.bullets.Any(b => b.gameObject.activeSelf && !b.refundable);
+            fired |= EnemyBulletFlies;
         }
+        Program.lStick = Vector2.zero;
         Assert.True(fired);
         Assert.Equal(attempts + 1, Attempts);
         Assert.Equal(CauseOfDeath.codBullet, LevelManagerScript.causeOfDeath);
+    }
+
+    // A OneShot looking at the player; its box (hidden at Start) is a trigger volume.
+    static OneShotScript OneShot(Vector3 position, Vector3 box, float speedMultiplier = 1, float bulletScale = 1)
+    {
+        var oneShot = Scenes.Obj<OneShotScript>("OneShot", null, position.x, position.y, position.z);
+        oneShot.gameObject.AddComponent<Renderer>();
+        oneShot.gameObject.AddComponent<Collider>().isTrigger = true;
+        oneShot.transform.localScale = box;
+        oneShot.transform.LookAt(new Vector3(0, 1.8f, 0));
+        oneShot.speedMultiplier = speedMultiplier;
+        oneShot.bulletScale = bulletScale;
+        return oneShot;
+    }
+
+    // A slow, large OneShot bullet flies down the line of fire; the player's shot meets it and parries it.
+    [Fact]
+    public void A_shot_that_meets_an_enemy_bullet_in_flight_parries_it_and_is_refunded()
+    {
+        int attempts = Attempts, parries = GameManagerScript.player.GetStat("StatTotalHardParries", 0);
+        Boot.ToLevel("twotier", "city", () => OneShot(new Vector3(0.3f, 1.5f, 8), Vector3.one, 0.2f, 10));
+        Program.Frames(20);
+        Assert.True(EnemyBulletFlies);
+        Program.Command("a");
+        Program.Frames(20);
+        Assert.Contains(LevelManagerScript.parryTexts, t => t.gameObject.activeSelf);
+        Assert.Equal(parries + 1, GameManagerScript.player.GetStat("StatTotalHardParries", 0));
+        Assert.Equal(1, LevelManagerScript.bulletsPurchased);
+        Assert.Equal(0, LevelManagerScript.bulletsWasted);
+        Assert.False(EnemyBulletFlies);
+        Assert.Equal(attempts, Attempts);
     }
 
     static GameObject DudeTurret(Vector3 position, Transform parent = null)
@@ -91,19 +132,16 @@ public class ShootingTests
     public void Turrets_one_shots_and_drones_fire_at_the_player_and_a_hit_restarts_the_level()
     {
         ShootsThePlayer(() => DudeTurret(new Vector3(-3, 1.8f, 4)));
-        // A TurretScript must see the Head itself: it looks down from above.
+        // A TurretScript must see the Head itself: its ray passes through the Player's body, on layer 8.
         ShootsThePlayer(() =>
         {
-            var turret = Scenes.Box("Turret", new Vector3(0, 8, 3), Vector3.one);
+            var turret = Scenes.Box("Turret", new Vector3(0, 1.8f, 4), Vector3.one);
             Scenes.Obj("AutoGun", turret.transform);
             turret.AddComponent<TurretScript>();
         });
-        ShootsThePlayer(() =>
-        {
-            var oneShot = Scenes.Obj<OneShotScript>("OneShot", null, 3, 1.8f, 4);
-            oneShot.gameObject.AddComponent<Renderer>();
-            oneShot.transform.LookAt(new Vector3(0, 1.8f, 0));
-        });
+        ShootsThePlayer(() => OneShot(new Vector3(3, 1.8f, 4), Vector3.one));
+        // A triggered OneShot fires once the player walks into its box.
+        ShootsThePlayer(() => OneShot(new Vector3(0, 1, 4), new Vector3(4, 2, 2)).triggeredOnly = true, walk: true);
         // A drone behind a wall carries its DudeTurret out into sight, flying toward a point beside the player.
         ShootsThePlayer(() =>
         {

@@ -74,6 +74,12 @@ public class OneShotScript : MonoBehaviour
 
     }
 
+    public virtual void OnTriggerEnter(Collider collider)
+    {
+        if (collider.tag == "Player")
+            trigger();
+    }
+
     public virtual void trigger()
     {
         if (this.fired == false)

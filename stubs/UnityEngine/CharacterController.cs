@@ -15,7 +15,7 @@ namespace UnityEngine
         HashSet<Collider> touching = new HashSet<Collider>();
 
         // Moves one axis at a time; on each axis it stops at the nearest solid collider in its way (one it already stands
-        // inside does not hold it), and every collider it then touches is hit.
+        // inside holds only motion toward it), and every collider it then touches is hit.
         public CollisionFlags Move(Vector3 motion)
         {
             var collisionFlags = CollisionFlags.None;
@@ -32,14 +32,14 @@ namespace UnityEngine
                 foreach (var c in EngineHost.components)
                 {
                     var other = c as Collider;
-                    if (other == null || other == this || !other.live || other.isTrigger || other.transform.root == transform.root) continue;
+                    if (other == null || other == this || !other.live || other.isTrigger || other.together(this)) continue;
                     Vector3 omin, omax;
                     other.bounds(out omin, out omax);
                     bool across = true;
                     for (int i = 0; i < 3; i++)
                         if (i != axis && !(min[i] < omax[i] && omin[i] < max[i])) across = false;
                     float gap = sign > 0 ? omin[axis] - max[axis] : min[axis] - omax[axis];
-                    if (!across || gap < -skin) continue;
+                    if (!across || gap < -skin && !against(min, max, omin, omax, axis, sign)) continue;
                     ahead.Add((other, gap));
                     nearest = Math.Min(nearest, gap);
                 }
@@ -63,6 +63,15 @@ namespace UnityEngine
                     Physics.collide(this, hit.collider, new ContactPoint { point = hit.point, normal = hit.normal });
             touching = touched;
             return collisionFlags;
+        }
+
+        // Whether a collider the controller already overlaps holds a move along this axis: it overlaps least along this
+        // axis (that is the face between them) and the move goes toward its middle.
+        static bool against(Vector3 min, Vector3 max, Vector3 omin, Vector3 omax, int axis, float sign)
+        {
+            for (int i = 0; i < 3; i++)
+                if (Math.Min(max[i], omax[i]) - Math.Max(min[i], omin[i]) < Math.Min(max[axis], omax[axis]) - Math.Max(min[axis], omin[axis])) return false;
+            return sign * (omin[axis] + omax[axis] - min[axis] - max[axis]) > 0;
         }
     }
 }

@@ -14,6 +14,17 @@ namespace UnityEngine
 
         internal bool live { get { return enabled && !destroyed && gameObject.activeInHierarchy; } }
 
+        // Whether the two move as one, so they never collide: as in Unity, colliders of the same object or of the same
+        // body (the nearest Rigidbody or CharacterController up the hierarchy).
+        internal bool together(Collider other) { return owner() == other.owner(); }
+
+        GameObject owner()
+        {
+            for (var t = transform; t != null; t = t.parent)
+                if (t.GetComponent<Rigidbody>() != null || t.GetComponent<CharacterController>() != null) return t.gameObject;
+            return gameObject;
+        }
+
         // The world-space box that holds the collider's rotated box.
         internal void bounds(out Vector3 min, out Vector3 max)
         {
@@ -165,7 +176,7 @@ namespace UnityEngine
                 foreach (var o in all)
                 {
                     var other = o as Collider;
-                    if (other == null || other == mover || !other.live || other.transform.root == mover.transform.root) continue;
+                    if (other == null || other == mover || !other.live || other.together(mover)) continue;
                     if (now.Contains((other, mover)) || !mover.overlaps(other)) continue;
                     now.Add((mover, other));
                 }

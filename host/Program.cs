@@ -12,6 +12,8 @@ public static class Program
     public static GamePadButton held;
     public static Vector2 lStick, rStick;
     public static readonly RemoteButton[] remoteHeld = new RemoteButton[4];
+    static readonly ClassicButton[] classicHeld = new ClassicButton[4];
+    static readonly Vector2[] remoteStick = new Vector2[4], remoteRStick = new Vector2[4], remotePoint = new Vector2[4];
 
     // game [save folder] [--debug] [--account N] [--quiet]
     public static int Main(string[] args)
@@ -48,7 +50,7 @@ public static class Program
         for (int i = 0; i < n && !EngineHost.quitRequested; i++)
         {
             GamePad.access.SetFrame(held, lStick, rStick);
-            for (int r = 0; r < 4; r++) Remote.Access(r).SetFrame(remoteHeld[r]);
+            for (int r = 0; r < 4; r++) Remote.Access(r).SetFrame(remoteHeld[r], classicHeld[r], remoteStick[r], remoteRStick[r], remotePoint[r]);
             EngineHost.Frame(step);
         }
     }
@@ -61,11 +63,19 @@ public static class Program
         { "zl", GamePadButton.ZL }, { "zr", GamePadButton.ZR }
     };
 
-    static readonly Dictionary<string, RemoteButton> remoteButtons = new Dictionary<string, RemoteButton>
+    // A Wii Remote's buttons and the Classic or Pro Controller's ones of the same name.
+    static readonly Dictionary<string, (RemoteButton, ClassicButton)> remoteButtons = new Dictionary<string, (RemoteButton, ClassicButton)>
     {
-        { "a", RemoteButton.A }, { "b", RemoteButton.B }, { "1", RemoteButton.One }, { "2", RemoteButton.Two },
-        { "plus", RemoteButton.Plus }, { "minus", RemoteButton.Minus }, { "up", RemoteButton.Up }, { "down", RemoteButton.Down },
-        { "left", RemoteButton.Left }, { "right", RemoteButton.Right }
+        { "a", (RemoteButton.A, ClassicButton.A) }, { "b", (RemoteButton.B, ClassicButton.B) }, { "1", (RemoteButton.One, 0) }, { "2", (RemoteButton.Two, 0) },
+        { "plus", (RemoteButton.Plus, ClassicButton.Plus) }, { "minus", (RemoteButton.Minus, ClassicButton.Minus) }, { "up", (RemoteButton.Up, ClassicButton.Up) },
+        { "down", (RemoteButton.Down, ClassicButton.Down) }, { "left", (RemoteButton.Left, ClassicButton.Left) }, { "right", (RemoteButton.Right, ClassicButton.Right) },
+        { "x", (0, ClassicButton.X) }, { "y", (0, ClassicButton.Y) }, { "l", (0, ClassicButton.L) }, { "r", (0, ClassicButton.R) },
+        { "zl", (0, ClassicButton.ZL) }, { "zr", (0, ClassicButton.ZR) }
+    };
+
+    static readonly Dictionary<string, RemoteDevType> devices = new Dictionary<string, RemoteDevType>
+    {
+        { "nunchuk", RemoteDevType.NUNCHUK }, { "classic", RemoteDevType.CLASSIC }, { "pro", RemoteDevType.WIIU_PRO }
     };
 
     // One typed line; false when it means nothing.
@@ -73,12 +83,12 @@ public static class Program
     {
         var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (w.Length == 0) return true;
-        GamePadButton button;
-        RemoteButton remoteButton;
         int n;
-        if (buttons.TryGetValue(w[0], out button))
+        // rN: Wii Remote N's channel.
+        int r = w[0].Length == 2 && w[0][0] == 'r' && int.TryParse(w[0].Substring(1), out n) && n >= 1 && n <= 4 ? n - 1 : -1;
+        if (Array.TrueForAll(w, buttons.ContainsKey))
         {
-            held = button;
+            foreach (var word in w) held |= buttons[word];
             Frames(1);
             held = 0;
             Frames(1);
@@ -86,25 +96,40 @@ public static class Program
         else if (w[0] == "wait" && w.Length == 2 && int.TryParse(w[1], out n)) Frames(n);
         else if ((w[0] == "lstick" || w[0] == "rstick") && w.Length == 3)
         {
-            var v = new Vector2(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(w[2], System.Globalization.CultureInfo.InvariantCulture));
+            var v = Stick(w[1], w[2]);
             if (w[0] == "lstick") lStick = v; else rStick = v;
         }
-        else if (w[0] == "remote" && w.Length == 3 && int.TryParse(w[1], out n) && n >= 1 && n <= 4)
+        else if (w[0] == "remote" && (w.Length == 3 || w.Length == 4 && devices.ContainsKey(w[3])) && int.TryParse(w[1], out n) && n >= 1 && n <= 4)
         {
-            if (w[2] == "on") Remote.Access(n - 1).Connect(RemoteDevType.BASIC);
+            if (w[2] == "on") Remote.Access(n - 1).Connect(w.Length == 4 ? devices[w[3]] : RemoteDevType.BASIC);
             else Remote.Access(n - 1).Disconnect();
         }
-        else if (w[0].Length == 2 && w[0][0] == 'r' && int.TryParse(w[0].Substring(1), out n) && n >= 1 && n <= 4 && w.Length == 2 && remoteButtons.TryGetValue(w[1], out remoteButton))
+        else if (r >= 0 && w.Length == 4 && (w[1] == "stick" || w[1] == "rstick" || w[1] == "point"))
         {
-            remoteHeld[n - 1] = remoteButton;
+            var v = Stick(w[2], w[3]);
+            if (w[1] == "stick") remoteStick[r] = v; else if (w[1] == "rstick") remoteRStick[r] = v; else remotePoint[r] = v;
+        }
+        else if (r >= 0 && w.Length >= 2 && Array.TrueForAll(w[1..], remoteButtons.ContainsKey))
+        {
+            foreach (var word in w[1..])
+            {
+                remoteHeld[r] |= remoteButtons[word].Item1;
+                classicHeld[r] |= remoteButtons[word].Item2;
+            }
             Frames(1);
-            remoteHeld[n - 1] = 0;
+            remoteHeld[r] = 0;
+            classicHeld[r] = 0;
             Frames(1);
         }
         else if (w[0] == "show") Console.WriteLine(Show());
         else if (w[0] == "quit") Application.Quit();
         else return false;
         return true;
+    }
+
+    static Vector2 Stick(string x, string y)
+    {
+        return new Vector2(float.Parse(x, System.Globalization.CultureInfo.InvariantCulture), float.Parse(y, System.Globalization.CultureInfo.InvariantCulture));
     }
 
     // What the player would see: the scene, the prompt shown, the pictures and the texts on screen.

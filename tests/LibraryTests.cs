@@ -149,18 +149,25 @@ public class LibraryTests
         try
         {
             var code = Players.User.USERDATA_RESULT_CODE.UNINITIALIZED;
+            string loaded = null;
+            Action load = () => player.LoadData("notes", (data, c) => { loaded = Encoding.UTF8.GetString(data); code = c; });
             player.SaveData("notes", Encoding.UTF8.GetBytes("level 3"), c => code = c);
             Assert.Equal(Players.User.USERDATA_RESULT_CODE.SUCCESS, code);
+            load();
+            Assert.Equal(Players.User.USERDATA_RESULT_CODE.SUCCESS, code);
+            Assert.Equal("level 3", loaded);
             string file = Path.Combine(Boot.saveDir, "zaldeLixSaveData", "notes");
             Program.Frames(2);
             Assert.False(File.Exists(file));
             Boot.Flush();
             Assert.Equal("level 3", File.ReadAllText(file));
 
-            byte[] loaded = null;
-            player.LoadData("notes", (data, c) => { loaded = data; code = c; });
-            Assert.Equal(Players.User.USERDATA_RESULT_CODE.SUCCESS, code);
-            Assert.Equal("level 3", Encoding.UTF8.GetString(loaded));
+            // A newer save read back before the next flush stays the newer one: the older bytes on disk don't come back over it.
+            player.SaveData("notes", Encoding.UTF8.GetBytes("level 4"), c => code = c);
+            load();
+            Assert.Equal("level 4", loaded);
+            Boot.Flush();
+            Assert.Equal("level 4", File.ReadAllText(file));
             player.LoadData("never-saved", (data, c) => code = c);
             Assert.Equal(Players.User.USERDATA_RESULT_CODE.BLOB_NOT_FOUND, code);
         }
@@ -256,28 +263,19 @@ public class LibraryTests
     [Fact]
     public void The_debug_overlay_draws_the_log_and_switches_to_the_check_list()
     {
-        Action<GamePadButton> tab = dpad =>
-        {
-            Program.held = GamePadButton.X | GamePadButton.Y;
-            Program.Frames(1);
-            Program.held |= dpad;
-            Program.Frames(1);
-            Program.held = 0;
-            Program.Frames(1);
-        };
         UnityEngine.Debug.isDebugBuild = true;
         try
         {
             UnityEngine.Debug.Log("overlay line");
             Program.Frames(1);
             Assert.Contains(GUI.drawn, text => text.Contains("overlay line"));
-            tab(GamePadButton.Right);
+            Program.Command("x y right");
             Assert.Contains(GUI.drawn, text => text.Contains("Initial player join"));
             Assert.DoesNotContain(GUI.drawn, text => text.Contains("overlay line"));
         }
         finally
         {
-            tab(GamePadButton.Left);
+            Program.Command("x y left");
             UnityEngine.Debug.isDebugBuild = false;
         }
         Program.Frames(1);

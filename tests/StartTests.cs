@@ -101,6 +101,17 @@ public class StartTests
         Assert.Contains("1-1 | best: completed | best: in time | best: no shot wasted", shows[0]);
     }
 
+    // Joined on Wii Remote 1 with a Nunchuk, the player shoots with A, turns round with the pointer (25 degrees a frame
+    // at full tilt: 36 frames make 900) and walks backwards to the End with the Nunchuk stick.
+    [Fact]
+    public void A_player_on_a_Wii_Remote_and_Nunchuk_turns_with_the_pointer_and_walks_with_the_stick()
+    {
+        var shows = Shows(Boot.Host(NewSaveDir(), "remote 1 on nunchuk\nwait 1400\nr1 a\nwait 400\nr1 a\nr1 a\nwait 600\nr1 a\nwait 30\n"
+            + "r1 point 1 0\nwait 36\nr1 point 0 0\nr1 stick 0 -1\nwait 150\nr1 stick 0 0\nwait 300\nshow\n"));
+        Assert.StartsWith("jumping", shows[0]);
+        Assert.Contains("star: no shot wasted", shows[0]);
+    }
+
     [Fact]
     public void A_lost_remote_pauses_behind_the_recovery_prompt_until_A_hands_over_a_controller()
     {

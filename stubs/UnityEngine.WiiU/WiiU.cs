@@ -91,10 +91,10 @@ namespace UnityEngine.WiiU
         private readonly Vector2 _leftStick, _rightStick;
         private readonly float _leftTrigger, _rightTrigger;
 
-        internal ClassicState(ClassicButton held, ClassicButton previous)
+        internal ClassicState(ClassicButton held, ClassicButton previous, Vector2 leftStick, Vector2 rightStick)
         {
             _held = held; _previous = previous;
-            _leftStick = default(Vector2); _rightStick = default(Vector2);
+            _leftStick = leftStick; _rightStick = rightStick;
             _leftTrigger = (held & ClassicButton.ZL) != 0 ? 1f : 0f;
             _rightTrigger = (held & ClassicButton.ZR) != 0 ? 1f : 0f;
         }
@@ -112,18 +112,20 @@ namespace UnityEngine.WiiU
     {
         private readonly RemoteButton _held, _previous;
         private readonly ClassicState _classic;
+        private readonly NunchukState _nunchuk;
+        private readonly Vector2 _pos;
 
-        internal RemoteState(RemoteButton held, RemoteButton previous, ClassicState classic)
+        internal RemoteState(RemoteButton held, RemoteButton previous, ClassicState classic, NunchukState nunchuk, Vector2 pos)
         {
-            _held = held; _previous = previous; _classic = classic;
+            _held = held; _previous = previous; _classic = classic; _nunchuk = nunchuk; _pos = pos;
         }
 
         public bool IsPressed(RemoteButton button) { return (_held & button) != 0; }
         public bool IsTriggered(RemoteButton button) { return (_held & button) != 0 && (_previous & button) == 0; }
         public bool IsReleased(RemoteButton button) { return (_held & button) == 0 && (_previous & button) != 0; }
         public ClassicState classic { get { return _classic; } }
-        public NunchukState nunchuk { get { return default(NunchukState); } }
-        public Vector2 pos { get { return default(Vector2); } }
+        public NunchukState nunchuk { get { return _nunchuk; } }
+        public Vector2 pos { get { return _pos; } }
     }
 
     public sealed class Remote
@@ -135,6 +137,7 @@ namespace UnityEngine.WiiU
         private RemoteDevType _type = NoDevice;
         private RemoteButton _held, _previous;
         private ClassicButton _classicHeld, _classicPrevious;
+        private Vector2 _stick, _rStick, _pos;
 
         private Remote() { }
 
@@ -155,7 +158,7 @@ namespace UnityEngine.WiiU
             get
             {
                 if (!_connected) return default(RemoteState);
-                return new RemoteState(_held, _previous, new ClassicState(_classicHeld, _classicPrevious));
+                return new RemoteState(_held, _previous, new ClassicState(_classicHeld, _classicPrevious, _stick, _rStick), new NunchukState(_stick), _pos);
             }
         }
 
@@ -171,16 +174,19 @@ namespace UnityEngine.WiiU
             _connected = false; _type = NoDevice; Clear();
         }
 
-        // host: call once per frame; what was held becomes "previous", the new buttons are current.
-        public void SetFrame(RemoteButton held, ClassicButton classicHeld = 0)
+        // host: call once per frame; what was held becomes "previous", the new buttons are current, and so are the sticks
+        // (`stick` is the Nunchuk's stick or the Classic Controller's left one) and the pointer.
+        public void SetFrame(RemoteButton held, ClassicButton classicHeld, Vector2 stick, Vector2 rStick, Vector2 pos)
         {
             _previous = _held; _held = held;
             _classicPrevious = _classicHeld; _classicHeld = classicHeld;
+            _stick = stick; _rStick = rStick; _pos = pos;
         }
 
         private void Clear()
         {
             _held = _previous = 0; _classicHeld = _classicPrevious = 0;
+            _stick = _rStick = _pos = default(Vector2);
         }
     }
 

@@ -247,7 +247,11 @@ namespace zaldeLix.Helpers
 					catch { }
 
 					path = Path.Combine(path, blobName);
-					if (File.Exists(path))
+					if (_blobs.ContainsKey(blobName))
+					{
+						callback(_blobs[blobName], StorageResult.Success);
+					}
+					else if (File.Exists(path))
 					{
 						stream = new FileStream(path, FileMode.Open, FileAccess.Read);
 						byte[] data = new byte[stream.Length];

@@ -65,6 +65,9 @@ public class Boot
         return player;
     }
 
+    // The signed-in player's count of level attempts: a restart counts one more.
+    public static int Attempts { get { return GameManagerScript.player.GetStat("StatTotalAttempts", 0); } }
+
     // Loads a level of a world; the objects that `objects` builds join the level layout, as a level scene would hold them.
     public static void ToLevel(string level, string world, Action objects = null)
     {

@@ -7,8 +7,6 @@ using Xunit;
 [Collection("game")]
 public class EnemyTests
 {
-    static int Attempts { get { return GameManagerScript.player.GetStat("StatTotalAttempts", 0); } }
-
     // A unit box with a Collider, a Renderer and an AudioSource, carrying the enemy's script.
     static T Dude<T>(string name, Vector3 position, string tag) where T : Component
     {
@@ -36,7 +34,7 @@ public class EnemyTests
             good.hurtSound = new AudioClip();
         });
         var dude = GameObject.Find("DudeGuy").GetComponent<DudeGuyScript>();
-        int attempts = Attempts;
+        int attempts = Boot.Attempts;
 
         Program.Command("a");
         Program.Frames(60);
@@ -46,7 +44,7 @@ public class EnemyTests
         // The next shot flies through where the DudeGuy stood and hits the GoodDude behind it: the level restarts.
         Program.Command("a");
         Program.Frames(60);
-        Assert.Equal(attempts + 1, Attempts);
+        Assert.Equal(attempts + 1, Boot.Attempts);
         Assert.Equal(CauseOfDeath.codFF, LevelManagerScript.causeOfDeath);
         Assert.Equal(GameState.gsPlaying, LevelManagerScript.gameState);
         Assert.Equal(Vector3.one, good.transform.localScale);
@@ -57,7 +55,7 @@ public class EnemyTests
         Assert.Equal(0, LevelManagerScript.enemiesDefeated);
         // The GoodDude is whole again too, so the level plays on.
         Program.Frames(60);
-        Assert.Equal(attempts + 1, Attempts);
+        Assert.Equal(attempts + 1, Boot.Attempts);
     }
 
     [Fact]
@@ -145,12 +143,12 @@ public class EnemyTests
             Scenes.Obj("ldFeet", laserDude.transform);
         });
         LevelManagerScript.causeOfDeath = CauseOfDeath.codFall;
-        int attempts = Attempts;
+        int attempts = Boot.Attempts;
 
         Program.Frames(30);
-        Assert.Equal(attempts, Attempts);
+        Assert.Equal(attempts, Boot.Attempts);
         Program.Frames(60);
-        Assert.Equal(attempts + 1, Attempts);
+        Assert.Equal(attempts + 1, Boot.Attempts);
         Assert.Equal(CauseOfDeath.codKey, LevelManagerScript.causeOfDeath);
     }
 }

@@ -92,10 +92,10 @@ public class GameTests
         Assert.Equal(GameState.gsPlaying, LevelManagerScript.gameState);
         Assert.Equal(1, LevelManagerScript.numEnemies);
 
-        int attempts = GameManagerScript.player.GetStat("StatTotalAttempts", 0);
+        int attempts = Boot.Attempts;
         LevelManagerScript.enemiesDefeated = 1;
         LevelManagerScript.restartAfterFailure(CauseOfDeath.codFall);
-        Assert.Equal(attempts + 1, GameManagerScript.player.GetStat("StatTotalAttempts", 0));
+        Assert.Equal(attempts + 1, Boot.Attempts);
         Assert.Equal(0, LevelManagerScript.enemiesDefeated);
         Assert.Equal(GameState.gsPlaying, LevelManagerScript.gameState);
         LevelManagerScript.exitReached();

@@ -49,8 +49,6 @@ public class HazardTests
 
     static string At(Vector3 v) { return string.Format("({0:F3}, {1:F3}, {2:F3})", v.x, v.y, v.z); }
 
-    static int Attempts { get { return GameManagerScript.player.GetStat("StatTotalAttempts", 0); } }
-
     [Fact]
     public void Red_acid_and_a_charged_trip_wire_kill_the_player_a_green_bush_is_defeated_and_the_death_restores_them()
     {
@@ -79,10 +77,10 @@ public class HazardTests
         Assert.Equal(Vector3.zero, bush.transform.localScale);
 
         // The acid: walked into, it swallows the player; the restart brings the bush back and leaves the acid whole.
-        int attempts = Attempts;
+        int attempts = Boot.Attempts;
         LevelManagerScript.causeOfDeath = CauseOfDeath.codKey;
         Walk(1, 0, () => LevelManagerScript.causeOfDeath == CauseOfDeath.codAcid);
-        Assert.Equal(attempts + 1, Attempts);
+        Assert.Equal(attempts + 1, Boot.Attempts);
         AtStart();
         Program.Frames(20);
         Assert.Equal(0, LevelManagerScript.enemiesDefeated);

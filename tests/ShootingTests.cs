@@ -58,15 +58,13 @@ public class ShootingTests
         });
     }
 
-    static int Attempts { get { return GameManagerScript.player.GetStat("StatTotalAttempts", 0); } }
-
     static bool EnemyBulletFlies { get { return LevelManagerScript.bullets.Any(b => b.gameObject.activeSelf && !b.refundable); } }
 
     // Loads a level with one shooter: an enemy bullet flies, and its hit restarts the level for a bullet. With `walk`, the
     // shooter holds fire while the player stands, and the player then walks forward.
     static void ShootsThePlayer(Action shooter, bool walk = false)
     {
-        int attempts = Attempts;
+        int attempts = Boot.Attempts;
         Boot.ToLevel("twotier", "city", shooter);
         if (walk)
         {
@@ -75,14 +73,14 @@ public class ShootingTests
             Program.lStick = new Vector2(0, 1);
         }
         bool fired = false;
-        for (int i = 0; i < 300 && Attempts == attempts; i++)
+        for (int i = 0; i < 300 && Boot.Attempts == attempts; i++)
         {
             Program.Frames(1);
             fired |= EnemyBulletFlies;
         }
         Program.lStick = Vector2.zero;
         Assert.True(fired);
-        Assert.Equal(attempts + 1, Attempts);
+        Assert.Equal(attempts + 1, Boot.Attempts);
         Assert.Equal(CauseOfDeath.codBullet, LevelManagerScript.causeOfDeath);
     }
 
@@ -103,7 +101,7 @@ public class ShootingTests
     [Fact]
     public void A_shot_that_meets_an_enemy_bullet_in_flight_parries_it_and_is_refunded()
     {
-        int attempts = Attempts, parries = GameManagerScript.player.GetStat("StatTotalHardParries", 0);
+        int attempts = Boot.Attempts, parries = GameManagerScript.player.GetStat("StatTotalHardParries", 0);
         Boot.ToLevel("twotier", "city", () => OneShot(new Vector3(0.3f, 1.5f, 8), Vector3.one, 0.2f, 10));
         Program.Frames(20);
         Assert.True(EnemyBulletFlies);
@@ -114,7 +112,7 @@ public class ShootingTests
         Assert.Equal(1, LevelManagerScript.bulletsPurchased);
         Assert.Equal(0, LevelManagerScript.bulletsWasted);
         Assert.False(EnemyBulletFlies);
-        Assert.Equal(attempts, Attempts);
+        Assert.Equal(attempts, Boot.Attempts);
     }
 
     static GameObject DudeTurret(Vector3 position, Transform parent = null)

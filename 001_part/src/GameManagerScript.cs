@@ -569,7 +569,6 @@ public class GameManagerScript : MonoBehaviour {
         if(!isPressed) isPressed = (Mathf.Abs(controller.GetAxisRaw(Controller.Axis.LeftStickY)) > 0.5f);
         if(!isPressed) isPressed = (Mathf.Abs(controller.GetAxisRaw(Controller.Axis.RightStickX)) > 0.5f);
         if(!isPressed && controller.controllerType != ControllerType.Unknown 
-            && controller.controllerType != ControllerType.WiiBalanceBoard
             && controller.controllerType != ControllerType.WiiBalanceBoard)
         {
                 if(!isPressed) isPressed = (Mathf.Abs(controller.GetAxisRaw(Controller.Axis.LeftTrigger)) > 0.5f);

@@ -107,18 +107,7 @@ public class HazardTests
 
         // Moving red acid: once it sees the player it runs at them (while its fuel lasts) and swallows them; the restart
         // sets it back at its start with a full tank, and it runs again.
-        MovingRedAcidScript runner = null;
-        Boot.ToLevel("twotier", "city", () =>
-        {
-            var blob = Scenes.Obj("MovingRedAcid", null, 0, 0.5f, -6);
-            blob.tag = "acid";
-            foreach (var type in new[] { typeof(CharacterController), typeof(Rigidbody), typeof(Renderer), typeof(AudioSource), typeof(RedAcidScript) })
-                blob.AddComponent(type);
-            runner = blob.AddComponent<MovingRedAcidScript>();
-            runner.velocity = new Vector3(6, 0, 6);
-            runner.tankSize = 1.5f;
-            runner.onSight = true;
-        });
+        var runner = MovingRedAcid(onSight: true);
         var from = new Vector3(0, 0.5f, -6);
         Program.Frames(30);
         Assert.True(runner.transform.position.z > from.z + 0.5f, "the acid is at " + At(runner.transform.position));
@@ -129,6 +118,40 @@ public class HazardTests
             AtStart();
             Near(from, runner.transform.position);
         }
+
+        // One set off by its trigger zone (a child trigger around it, whose messages reach the acid's Rigidbody object)
+        // waits while the player stands outside the zone, and runs at them once they walk in.
+        runner = MovingRedAcid(onSight: false);
+        Program.Frames(30);
+        Near(from, runner.transform.position);
+        LevelManagerScript.causeOfDeath = CauseOfDeath.codKey;
+        Walk(0, -1, () => Player.position.z < -2.6f);
+        Until(() => LevelManagerScript.causeOfDeath == CauseOfDeath.codAcid, 120);
+        AtStart();
+        Near(from, runner.transform.position);
+    }
+
+    // A MovingRedAcid behind the player at (0, 0.5, -6) that runs on sight, or else on entering its 6-unit trigger zone.
+    static MovingRedAcidScript MovingRedAcid(bool onSight)
+    {
+        MovingRedAcidScript runner = null;
+        Boot.ToLevel("twotier", "city", () =>
+        {
+            var blob = Scenes.Obj("MovingRedAcid", null, 0, 0.5f, -6);
+            blob.tag = "acid";
+            foreach (var type in new[] { typeof(CharacterController), typeof(Rigidbody), typeof(Renderer), typeof(AudioSource), typeof(RedAcidScript) })
+                blob.AddComponent(type);
+            runner = blob.AddComponent<MovingRedAcidScript>();
+            runner.velocity = new Vector3(6, 0, 6);
+            runner.tankSize = 1.5f;
+            runner.onSight = onSight;
+            runner.onTrigger = !onSight;
+            if (onSight) return;
+            var zone = Scenes.Obj<Collider>("Zone", blob.transform);
+            zone.isTrigger = true;
+            zone.transform.localScale = new Vector3(6, 6, 6);
+        });
+        return runner;
     }
 
     [Fact]

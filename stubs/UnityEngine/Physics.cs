@@ -214,12 +214,17 @@ namespace UnityEngine
             send(b, "OnCollisionEnter", new Collision { collider = a, contacts = contacts });
         }
 
-        // Like Unity, physics messages reach disabled scripts too.
+        // Like Unity, physics messages reach disabled scripts too, and a collider with no Rigidbody of its own belongs to
+        // the nearest one above it, whose object gets its messages as well.
         internal static void send(Collider target, string message, object argument)
         {
             if (target.destroyed) return;
-            foreach (var c in target.gameObject.components.ToArray())
-                if (c is MonoBehaviour) EngineHost.Call(c, message, argument);
+            var objects = new List<GameObject> { target.gameObject };
+            for (var t = body(target) ? null : target.transform.parent; t != null && objects.Count == 1; t = t.parent)
+                if (t.GetComponent<Rigidbody>() != null) objects.Add(t.gameObject);
+            foreach (var go in objects)
+                foreach (var c in go.components.ToArray())
+                    if (c is MonoBehaviour) EngineHost.Call(c, message, argument);
         }
     }
 }

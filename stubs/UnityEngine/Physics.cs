@@ -220,8 +220,9 @@ namespace UnityEngine
         {
             if (target.destroyed) return;
             var objects = new List<GameObject> { target.gameObject };
-            for (var t = body(target) ? null : target.transform.parent; t != null && objects.Count == 1; t = t.parent)
-                if (t.GetComponent<Rigidbody>() != null) objects.Add(t.gameObject);
+            var t = body(target) ? null : target.transform.parent;
+            while (t != null && t.GetComponent<Rigidbody>() == null) t = t.parent;
+            if (t != null) objects.Add(t.gameObject);
             foreach (var go in objects)
                 foreach (var c in go.components.ToArray())
                     if (c is MonoBehaviour) EngineHost.Call(c, message, argument);

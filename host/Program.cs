@@ -21,10 +21,15 @@ public static class Program
         var rest = new List<string>(args);
         Debug.isDebugBuild = rest.Remove("--debug");
         EngineHost.echoLog = !rest.Remove("--quiet");
-        int i = rest.IndexOf("--account");
+        int i = rest.IndexOf("--account"), account = 0;
         if (i >= 0)
         {
-            Save.accountNo = int.Parse(rest[i + 1]);
+            if (i + 1 >= rest.Count || !int.TryParse(rest[i + 1], out account))
+            {
+                Console.Error.WriteLine("usage: game [save folder] [--debug] [--account N] [--quiet]");
+                return 2;
+            }
+            Save.accountNo = account;
             rest.RemoveRange(i, 2);
         }
         Application.persistentDataPath = Path.GetFullPath(rest.Count > 0 ? rest[0] : Path.Combine(AppContext.BaseDirectory, "save"));
@@ -84,6 +89,7 @@ public static class Program
         var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (w.Length == 0) return true;
         int n;
+        Vector2 v;
         // rN: Wii Remote N's channel.
         int r = w[0].Length == 2 && w[0][0] == 'r' && int.TryParse(w[0].Substring(1), out n) && n >= 1 && n <= 4 ? n - 1 : -1;
         if (Array.TrueForAll(w, buttons.ContainsKey))
@@ -94,9 +100,8 @@ public static class Program
             Frames(1);
         }
         else if (w[0] == "wait" && w.Length == 2 && int.TryParse(w[1], out n)) Frames(n);
-        else if ((w[0] == "lstick" || w[0] == "rstick") && w.Length == 3)
+        else if ((w[0] == "lstick" || w[0] == "rstick") && w.Length == 3 && Stick(w[1], w[2], out v))
         {
-            var v = Stick(w[1], w[2]);
             if (w[0] == "lstick") lStick = v; else rStick = v;
         }
         else if (w[0] == "remote" && (w.Length == 3 || w.Length == 4 && devices.ContainsKey(w[3])) && int.TryParse(w[1], out n) && n >= 1 && n <= 4)
@@ -104,9 +109,8 @@ public static class Program
             if (w[2] == "on") Remote.Access(n - 1).Connect(w.Length == 4 ? devices[w[3]] : RemoteDevType.BASIC);
             else Remote.Access(n - 1).Disconnect();
         }
-        else if (r >= 0 && w.Length == 4 && (w[1] == "stick" || w[1] == "rstick" || w[1] == "point"))
+        else if (r >= 0 && w.Length == 4 && (w[1] == "stick" || w[1] == "rstick" || w[1] == "point") && Stick(w[2], w[3], out v))
         {
-            var v = Stick(w[2], w[3]);
             if (w[1] == "stick") remoteStick[r] = v; else if (w[1] == "rstick") remoteRStick[r] = v; else remotePoint[r] = v;
         }
         else if (r >= 0 && w.Length >= 2 && Array.TrueForAll(w[1..], remoteButtons.ContainsKey))
@@ -127,9 +131,15 @@ public static class Program
         return true;
     }
 
-    static Vector2 Stick(string x, string y)
+    // A stick's X and Y; false when either is no number.
+    static bool Stick(string x, string y, out Vector2 v)
     {
-        return new Vector2(float.Parse(x, System.Globalization.CultureInfo.InvariantCulture), float.Parse(y, System.Globalization.CultureInfo.InvariantCulture));
+        float vx = 0, vy = 0;
+        var number = System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands;
+        bool numbers = float.TryParse(x, number, System.Globalization.CultureInfo.InvariantCulture, out vx)
+            && float.TryParse(y, number, System.Globalization.CultureInfo.InvariantCulture, out vy);
+        v = new Vector2(vx, vy);
+        return numbers;
     }
 
     // What the player would see: the scene, the prompt shown, the pictures and the texts on screen.

@@ -233,6 +233,21 @@ public class HazardTests
         Program.Frames(40);
         Assert.Equal(1, dude.state);
         Assert.Equal(size, portal.transform.localScale);
+
+        // A player who slides on off a blue floor level with the ground, still frozen, thaws when the freeze ends, with no error.
+        Boot.ToLevel("twotier", "city", () =>
+        {
+            blue = Thing<FreezingScript>("BlueFloor", new Vector3(-2.5f, -0.25f, 0), new Vector3(0.2f, 0.5f, 2), false, "bluefloor");
+            for (int i = 0; i < 5; i++) Scenes.Obj<Renderer>("" + i, blue.transform);
+        });
+        var errors = new System.Collections.Generic.List<string>();
+        Application.LogCallback log = (text, trace, type) => { if (type == LogType.Exception) errors.Add(text); };
+        Application.logMessageReceived += log;
+        Walk(-1, 0, () => Player.position.x < -1.95f);
+        Program.Frames(70);
+        Application.logMessageReceived -= log;
+        Assert.True(Player.position.x < -3.1f, "the player stopped at " + At(Player.position));
+        Assert.Empty(errors);
     }
 
     [Fact]

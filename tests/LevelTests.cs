@@ -135,6 +135,13 @@ public class LevelTests
         Program.Frames(70);
         Assert.Equal(0.65f * 0.5f, music.volume, 3);
         Assert.Equal(1f, Time.timeScale);
+
+        // A pan given no length still reaches its level.
+        GameManagerScript.gameMusic.panVolume(0, 0);
+        Program.Frames(70);
+        Assert.Equal(0f, music.volume);
+        GameManagerScript.gameMusic.panVolume(1, 0);
+        Program.Frames(70);
         GameManagerScript.gameMusic.setSlider(1f);
     }
 }

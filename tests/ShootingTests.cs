@@ -47,6 +47,13 @@ public class ShootingTests
         Assert.Equal(2, LevelManagerScript.bulletsPurchased);
         Assert.Equal(1, LevelManagerScript.bulletsWasted);
 
+        // A look on both axes keeps its upward pitch when snapped to its turned transform.
+        var look = new GameObject("Look").AddComponent<MouseLook>();
+        look.transform.localEulerAngles = new Vector3(-30, 0, 0);
+        look.Snap();
+        Program.Frames(1);
+        Assert.Equal(330f, look.transform.localEulerAngles.x, 1);
+
         // Down and up go round the colours of the unlocked gun parts (GUNPARTn gives colour n - 1), and the buckle shows it.
         Boot.OnAFreshSave(() =>
         {

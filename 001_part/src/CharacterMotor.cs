@@ -33,7 +33,7 @@ public class CharacterMotor : MonoBehaviour {
 		onBlueFloor = false;
 		CollisionFlags flags = controller.Move(velocity * Time.deltaTime);
 		grounded = (flags & CollisionFlags.Below) != 0;
-		if(grounded && !onBlueFloor) frozenOn = null;
+		if(grounded && !onBlueFloor && frozenTimer <= 0) frozenOn = null;
 		if(grounded && velocity.y < 0 || (flags & CollisionFlags.Above) != 0 && velocity.y > 0) velocity.y = 0;
 
 		if(frozenTimer > 0){

@@ -34,7 +34,7 @@ public class FreezingScript : UnityEngine.MonoBehaviour
     this.timer = -1;
     for (var a = 0; a < this.count; a++)
     {
-      this.icicles[a].position = this.positions[a];
+      this.icicles[a].localPosition = this.positions[a];
       this.icicles[a].localScale = UnityEngine.Vector3.zero;
     }
   }

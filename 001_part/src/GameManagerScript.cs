@@ -1048,7 +1048,7 @@ public class GameManagerScript : MonoBehaviour {
     		{
         		try
         		{
-            		classAudio.mute = (BitConverter.ToInt16(data, 0) <= 0) ? true : false;
+            		classAudio.mute = (BitConverter.ToInt32(data, 0) <= 0) ? true : false;
         		}catch(Exception)
         		{
             		classAudio.mute = false;

@@ -96,7 +96,7 @@ public class GameMusicScript : UnityEngine.MonoBehaviour
 			{
 			panLength = (float)1;
 		}
-		timer = t;
+		timer = panLength;
 	}
 	
 	public virtual void  setVolume(float  l)

@@ -29,7 +29,7 @@ public void reset () {
    transform.localEulerAngles = v;
    
    v = feet.localEulerAngles;
-   v.y = a;
+   v.y = -a;
    feet.localEulerAngles = v;
 }
 

@@ -318,9 +318,9 @@ public class MainMenuScript : MonoBehaviour
             menusHashtable["world"].setActiveLength(100);
             menusHashtable["city"].setActiveLength(100);
             menusHashtable["village"].setActiveLength(100);
-            menusHashtable["world"].setActiveLength(100);
-            menusHashtable["world"].setActiveLength(100);
-            menusHashtable["world"].setActiveLength(100);
+            menusHashtable["forest"].setActiveLength(100);
+            menusHashtable["swamp"].setActiveLength(100);
+            menusHashtable["mountains"].setActiveLength(100);
         }
 
 		// HACKY Ass Joystick fix
@@ -347,7 +347,7 @@ public class MainMenuScript : MonoBehaviour
             cheatCoding += Time.deltaTime;
             if (cheatCoding > 3)
             {
-                GameManagerScript.developermode = false;
+                GameManagerScript.developermode = true;
                 menusHashtable["world"].setActiveLength(100);
                 menusHashtable["city"].setActiveLength(999);
 

@@ -70,6 +70,8 @@ public class MenuScript : MonoBehaviour
             length = subs.Length;
 
         activeLength = length;
+        if (highlight >= activeLength)
+            setHighlight(activeLength - 1);
 
         for (int i = 0; i < subs.Length; i++)
             subs[i].gameObject.SetActive(i < activeLength);
@@ -88,7 +90,10 @@ public class MenuScript : MonoBehaviour
     public virtual void setHighlight(int i)
     {
         if (i < activeLength && i >= 0)
+        {
+            subs[highlight].localScale = Vector3.one;
             highlight = i;
+        }
     }
 
     public virtual Vector3 getItemPosition(int i)
@@ -100,6 +105,7 @@ public class MenuScript : MonoBehaviour
 
     public virtual bool cursorMoveBy(int i)
     {
+        subs[highlight].localScale = Vector3.one;
         highlight += i;
         if (highlight < 0)
         {

@@ -31,6 +31,9 @@ public class MouseLook : MonoBehaviour
         if (axes == RotaionAxes.MouseXAndY)
         {
             rotationY = -transform.localEulerAngles.x;
+
+            if (rotationY < -180)
+                rotationY = Mathf.Repeat(rotationY, 360);
         }
         else if (axes == RotaionAxes.MouseX)
         {

@@ -62,7 +62,7 @@ public class OneShotScript : MonoBehaviour
                     bullet.aimable.reset();
                     bullet.transform.localScale = bullet.transform.localScale * this.bulletScale;
                     bullet.speed = 30 * this.speedMultiplier;                //default speed of bullets
-                    bullet.GetComponent<Rigidbody>().velocity = firingDirection * this.speedMultiplier;
+                    bullet.GetComponent<Rigidbody>().velocity = firingDirection;
                     bullet.transform.LookAt(bullet.transform.position + firingDirection);
 
 

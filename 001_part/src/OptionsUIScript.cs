@@ -135,7 +135,7 @@ public class OptionsUIScript : MonoBehaviour
 
         this.selectedRes = 0;
         this.resolutionSlider.minValue = 0;
-        this.resolutionSlider.maxValue = Screen.resolutions.Length ;
+        this.resolutionSlider.maxValue = Screen.resolutions.Length - 1;
         for (int i = 0; i < Screen.resolutions.Length; i++)
             if (Screen.resolutions[i].Equals(Screen.currentResolution))
             {

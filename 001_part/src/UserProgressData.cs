@@ -211,6 +211,7 @@ public class UserProgressData : MonoBehaviour
 		UserProgressData._secretsUnlocked = new List<string>();
 		UserProgressData._gunColor = 0;
 		UserProgressData._mousePotential = 1;
+		UserProgressData._mouseSensitivity = 40;
 		UserProgressData._timerDisplay = false;
 		UserProgressData._readyPause = true;
 		if (!player.isGuest)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -27,7 +28,15 @@ public class LibraryTests
         Program.Frames(3);
         zaldeLix.Process.onUpdate -= count;
         Assert.Equal(3, updates);
+
+        // A delayed call runs a static method too.
+        zaldeLix.Process.DelayCall(CountDelayedCall);
+        Program.Frames(2);
+        Assert.Equal(1, delayedCalls);
     }
+
+    static int delayedCalls;
+    static void CountDelayedCall() { delayedCalls++; }
 
     [Fact]
     public void GamePad_buttons_dpad_and_sticks_reach_the_controller()
@@ -61,7 +70,8 @@ public class LibraryTests
     public void A_remote_connecting_and_disconnecting_raises_the_events()
     {
         Controller connected = null, disconnected = null;
-        Controllers.ControllersEventDelegate onConnect = c => connected = c, onDisconnect = c => disconnected = c;
+        int typeChanges = 0;
+        Controllers.ControllersEventDelegate onConnect = c => connected = c, onDisconnect = c => disconnected = c, onType = c => typeChanges += c.id == 3 ? 1 : 0;
         Controllers.onConnect += onConnect;
         Controllers.onDisconnect += onDisconnect;
         Remote.Access(2).Connect(RemoteDevType.NUNCHUK);
@@ -72,10 +82,24 @@ public class LibraryTests
         Program.Frames(10);
         Assert.Null(disconnected);
         Program.Frames(110);
-        Controllers.onConnect -= onConnect;
-        Controllers.onDisconnect -= onDisconnect;
         Assert.Equal(3, disconnected.id);
         Assert.False(connected.isConnected);
+        // Once gone, its type is not reported as changing again and again.
+        Controllers.onControllerTypeChange += onType;
+        Program.Frames(120);
+        Controllers.onControllerTypeChange -= onType;
+        Assert.Equal(0, typeChanges);
+
+        // A Classic Controller's D-pad is not its sticks' buttons.
+        Remote.Access(3).Connect(RemoteDevType.CLASSIC);
+        Program.Frames(40);
+        Controllers.onConnect -= onConnect;
+        Controllers.onDisconnect -= onDisconnect;
+        Program.Command("r4 left");
+        Assert.True(connected.GetDPadUp(Controller.DPadDirection.Left));
+        Assert.False(connected.GetButtonUp(Controller.Button.LeftStick));
+        Remote.Access(3).Disconnect();
+        Program.Frames(120);
     }
 
     [Fact]
@@ -109,6 +133,40 @@ public class LibraryTests
             player.SaveData("guest", new byte[] { 1 }, code => Assert.Equal(Players.User.USERDATA_RESULT_CODE.SAVE_ERROR, code));
         }
         finally { player.Leave(); }
+    }
+
+    [Fact]
+    public void A_user_signing_out_while_the_stats_load_gets_an_answer_and_can_initialize_again()
+    {
+        int account = Save.accountNo;
+        Save.accountNo = 5;
+        var player = Boot.Join();
+        Application.LogCallback signOut = (text, trace, type) => { if (text.StartsWith("[zaldeLix] Loading stats")) RaiseUserEvent("OnSignOut", 5); };
+        try
+        {
+            var result = Players.User.USERINIT_RESULT_CODE.SUCCESS;
+            bool answered = false;
+            Application.logMessageReceived += signOut;
+            player.Initialize(code => { answered = true; result = code; });
+            Application.logMessageReceived -= signOut;
+            Assert.True(answered);
+            Assert.Equal(Players.User.USERINIT_RESULT_CODE.DATA_INIT_FAILED, result);
+            RaiseUserEvent("OnSignIn", 5);
+            player.Initialize(code => result = code);
+            Assert.Equal(Players.User.USERINIT_RESULT_CODE.SUCCESS, result);
+        }
+        finally
+        {
+            Application.logMessageReceived -= signOut;
+            player.Leave();
+            Save.accountNo = account;
+        }
+    }
+
+    // The Wii U user helper raising one of its events (OnSignIn, OnSignOut), as the system would.
+    static void RaiseUserEvent(string name, ulong userId)
+    {
+        typeof(UserHelper).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Registry.Get("WiiUUserHelper"), new object[] { userId });
     }
 
     [Fact]
@@ -208,7 +266,8 @@ public class LibraryTests
         Config.achievementsConfig.achievements = new[]
         {
             new Players.Achievement("AchShooter", new[] { new Events.AchievementRule("StatTotalShotsFired", 10, Events.AchievementRule.Comparator.Min) }),
-            new Players.Achievement("AchCity")
+            new Players.Achievement("AchCity"),
+            new Players.Achievement("AchParry", new[] { new Events.AchievementRule("StatTotalShotsFired", 10, Events.AchievementRule.Comparator.Min), new Events.AchievementRule("StatTotalHardParries", 1, Events.AchievementRule.Comparator.Min) })
         };
         var player = Boot.JoinInitialized();
         try
@@ -218,6 +277,8 @@ public class LibraryTests
             Assert.Equal(5, player.GetStat("StatTotalShotsFired", 0));
             Assert.Equal(50f, player.GetAchievement("AchShooter"));
             Assert.Equal(0f, player.GetAchievement("AchCity"));
+            // A rule on a stat never set counts as no progress.
+            Assert.Equal(0f, player.GetAchievement("AchParry"));
             Events.GetEvent("Shots").SetParam("shots", 7).Send(player);
             Assert.Equal(12, player.GetStat("StatTotalShotsFired", 0));
             Assert.Equal(100f, player.GetAchievement("AchShooter"));

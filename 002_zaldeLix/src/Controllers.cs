@@ -395,7 +395,7 @@ namespace zaldeLix
 		private static bool checkControllerType(Controller controller, bool handleEvents)
 		{
 			ControllerType type = _controllerWorker.GetControllerType(controller.id);
-			if (controller.controllerType != type)
+			if (controller.controllerType != type && type != ControllerType.Unknown)
 			{
 				if (handleEvents)
 				{
@@ -692,7 +692,7 @@ namespace zaldeLix
 
 			public int maxControllers
 			{
-				get { return _maxControllers + 1; }
+				get { return _maxControllers; }
 			}
 
 			public bool xInputAvailable

@@ -302,7 +302,7 @@ namespace zaldeLix {
                         float ruleProgress                  = 0f;
                         
                         if( rule.stat.type == Stat.Type.INT ) {
-                            int userStat                    = _playerUser.__userStats.data.i[ rule.stat.name ];
+                            int userStat                    = _playerUser.__userStats.data.i.ContainsKey( rule.stat.name ) ? _playerUser.__userStats.data.i[ rule.stat.name ] : 0;
                             
                             if( rule.comp == Events.AchievementRule.Comparator.Min ) {
                                 if( rule.thresholds.i >= 0 ) ruleProgress       = userStat >= rule.thresholds.i ? 1f : ( userStat <= 0 ? 0f : (float) userStat / (float) rule.thresholds.i );
@@ -314,7 +314,7 @@ namespace zaldeLix {
                             }
                         }
                         else if( rule.stat.type == Stat.Type.FLOAT ) {
-                            float userStat                  = _playerUser.__userStats.data.f[ rule.stat.name ];
+                            float userStat                  = _playerUser.__userStats.data.f.ContainsKey( rule.stat.name ) ? _playerUser.__userStats.data.f[ rule.stat.name ] : 0f;
                             
                             if( rule.comp == Events.AchievementRule.Comparator.Min ) {
                                 if( rule.thresholds.f >= 0f ) ruleProgress      = userStat >= rule.thresholds.f ? 1f : ( userStat <= 0f ? 0f : userStat / rule.thresholds.f );
@@ -326,7 +326,7 @@ namespace zaldeLix {
                             }
                         }
                         else if( rule.stat.type == Stat.Type.BOOLEAN ) {
-                            bool userStat                   = _playerUser.__userStats.data.b[ rule.stat.name ];
+                            bool userStat                   = _playerUser.__userStats.data.b.ContainsKey( rule.stat.name ) ? _playerUser.__userStats.data.b[ rule.stat.name ] : false;
                             
                             if( rule.comp == Events.AchievementRule.Comparator.Min ) {
                                 ruleProgress                = userStat || !rule.thresholds.b ? 1 : 0;
@@ -336,7 +336,7 @@ namespace zaldeLix {
                             }
                         }
                         else if( rule.stat.type == Stat.Type.STRING ) {
-                            string userStat                 = _playerUser.__userStats.data.s[ rule.stat.name ];
+                            string userStat                 = _playerUser.__userStats.data.s.ContainsKey( rule.stat.name ) ? _playerUser.__userStats.data.s[ rule.stat.name ] : null;
                             
                             if( rule.comp == Events.AchievementRule.Comparator.Min ) {
                                 ruleProgress                = string.Compare( userStat, rule.thresholds.s ) >= 0 ? 1 : 0;
@@ -1791,6 +1791,7 @@ namespace zaldeLix {
                             _loadStatsResultCode                = resultCode;
                             callback( _loadStatsResultCode );
                         }
+                        else callback( USERDATA_RESULT_CODE.USER_LOST );
                     } );
                 }
             }
@@ -1863,9 +1864,9 @@ namespace zaldeLix {
                                         Debug.LogError( "[zaldeLix] Failed to save stats! Result: " + resultCode );
                                         for( int i = 0; i < pendingStats.Length; i++ ) checkStatSave( pendingStats[ i ].player, pendingStats[ i ].stat );
                                     }
-                                    
-                                    if( callback != null ) callback();
                                 }
+                                
+                                if( callback != null ) callback();
                             } );
                         }
                     }

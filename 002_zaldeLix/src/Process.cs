@@ -327,7 +327,7 @@ namespace zaldeLix {
 
 			UnityEngine.Debug.Log("continue.........");
 
-			if(action.Target != null)
+			if(action.Target != null || action.Method.IsStatic)
 			{
 				UnityEngine.Debug.Log("execute action!");
 				action();

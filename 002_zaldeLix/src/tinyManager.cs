@@ -272,7 +272,7 @@ namespace zaldeLix
                     {
                     if (logType == LogType.Log && logString.StartsWith ("[zaldeLix] "))
                         {
-                        _internalLogger.Log (logString.Substring (10), stackTrace, logType);
+                        _internalLogger.Log (logString.Substring (11), stackTrace, logType);
                         }
                     else
                         {
@@ -956,6 +956,14 @@ namespace zaldeLix
 
                 public void Resize ()
                     {
+                    // release the background textures of the previous size
+                    if (_debugLogArea.style != null)
+                        {
+                        Destroy (_debugLogArea.style.normal.background);
+                        Destroy (_internalLogArea.style.normal.background);
+                        Destroy (_checkListArea.style.normal.background);
+                        }
+
                     _debugLogArea = new OverlayArea (0.025F, 0.5F, 0.475F, 0.5F, 14, BACKGROUND_COLOR);
                     _internalLogArea = new OverlayArea (0.5F, 0.5F, 0.475F, 0.5F, 14, BACKGROUND_COLOR);
                     _checkListArea = new OverlayArea (0.025F, 0.5F, 0.95F, 0.5F, 14, BACKGROUND_COLOR);
@@ -1103,7 +1111,7 @@ namespace zaldeLix
                     {
                     if (_currentLine >= _scrollLine)
                         {
-                        StringBuilderHelper.AppendNum (_sb, (float) value);
+                        _sb.Append (value);
                         _isChanged = true;
                         }
                     }
@@ -1251,8 +1259,17 @@ namespace zaldeLix
                             }
                         else
                             {
+                            // round at the last decimal place first, so that a fraction rounding up carries into the integer part
+                            float_val += (float_val >= 0.0f ? 0.5f : -0.5f) / (float) Math.Pow (10, decimal_places);
+
                             // integer part of number
                             int integer_val = (int) float_val;
+
+                            // an integer part of zero carries no sign
+                            if (float_val < 0.0f && integer_val == 0)
+                                {
+                                string_builder.Append ('-');
+                                }
 
                             AppendNum (string_builder, integer_val, pad_amount, pad_char, 10);
                             string_builder.Append ('.');
@@ -1267,8 +1284,6 @@ namespace zaldeLix
                                 decimal_places--;
                                 }
                             while (decimal_places > 0);
-
-                            fractional_val += 0.5f; // add fractional new value to "round" instead of "floor"
 
                             // keep leading zeros of the fractional part
                             AppendNum (string_builder, (uint) fractional_val, num_decimal_places, '0', 10);

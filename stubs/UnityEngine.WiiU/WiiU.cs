@@ -29,7 +29,7 @@ namespace UnityEngine.WiiU
         A = 1 << 0, B = 1 << 1, X = 1 << 2, Y = 1 << 3,
         Up = 1 << 4, Down = 1 << 5, Left = 1 << 6, Right = 1 << 7,
         L = 1 << 8, R = 1 << 9, ZL = 1 << 10, ZR = 1 << 11,
-        Plus = 1 << 12, Minus = 1 << 13
+        Plus = 1 << 12, Minus = 1 << 13, LStick = 1 << 14, RStick = 1 << 15
     }
 
     public struct GamePadState

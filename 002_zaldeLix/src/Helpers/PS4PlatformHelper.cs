@@ -37,6 +37,8 @@ namespace zaldeLix.Helpers
         {
             if ((Platforms.host == Platforms.PS4) && (_isInitialized))
             {
+                Process.onUpdate -= handleUpdate;
+                Process.OnUpdateInBackground -= handleUpdateInBackground;
             }
         }
     }

@@ -70,6 +70,8 @@ namespace zaldeLix.Helpers
                 while (_systemStorageResults.Count > 0)
                 {
                     SystemStorageResult result = _systemStorageResults.Dequeue();
+                    _systemStorageActions.Dequeue();
+                    callNextSystemAction();
                     if (result.action.loadCallback != null)
                     {
                         result.action.loadCallback(result.data, result.resultCode);

@@ -143,8 +143,8 @@ namespace zaldeLix.Helpers
 							case Controller.Button.Y: status |= GetButton(ClassicButton.Y, pollType, controllerNumber); break;
 							case Controller.Button.Start: status |= GetButton(ClassicButton.Plus, pollType, controllerNumber); break;
 							case Controller.Button.Back: status |= GetButton(ClassicButton.Minus, pollType, controllerNumber); break;
-							case Controller.Button.LeftStick: status |= GetButton(ClassicButton.Left, pollType, controllerNumber); break;
-							case Controller.Button.RightStick: status |= GetButton(ClassicButton.Right, pollType, controllerNumber); break;
+							case Controller.Button.LeftStick: status |= GetButton(ClassicButton.LStick, pollType, controllerNumber); break;
+							case Controller.Button.RightStick: status |= GetButton(ClassicButton.RStick, pollType, controllerNumber); break;
 							case Controller.Button.LeftBumper: status |= GetButton(ClassicButton.L, pollType, controllerNumber); break;
 							case Controller.Button.RightBumper: status |= GetButton(ClassicButton.R, pollType, controllerNumber); break;
 						}
@@ -402,6 +402,10 @@ namespace zaldeLix.Helpers
 					_controllerTypes[controllerNumber - 1] = ControllerType.WiiUGamePad;
 					status = true;
 				}
+			}
+			else
+			{
+				return (status);
 			}
 
 			if (status)

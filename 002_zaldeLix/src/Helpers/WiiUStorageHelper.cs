@@ -196,7 +196,7 @@ namespace zaldeLix.Helpers
 				}
 			}
 
-			_needsFlush = false;
+			_needsFlush = !status;
 
 			return (status);
 		}

@@ -43,16 +43,16 @@ namespace UnityEngine.EventSystems
         // executes when object is added to a scene. sets values
         protected override void Awake()
         {
-            _isLeftTriggerDown = _wasLeftTriggerDown = false;
-            _isRightTriggerDown = _wasRightTriggerDown = false;
-            _inCheatMode = Debug.isDebugBuild;
-            _cheatToggleDownTime = 0.0f;
-            cheatKey1DownTime = cheatKey2DownTime = cheatKey3DownTime = 0.0f;
-
             _cheatToggleAudioClip = (AudioClip)Resources.Load("horse", typeof(AudioClip));
             
             if (!created)
             {
+                _isLeftTriggerDown = _wasLeftTriggerDown = false;
+                _isRightTriggerDown = _wasRightTriggerDown = false;
+                _inCheatMode = Debug.isDebugBuild;
+                _cheatToggleDownTime = 0.0f;
+                cheatKey1DownTime = cheatKey2DownTime = cheatKey3DownTime = 0.0f;
+
                 DontDestroyOnLoad(gameObject);
                 created = true;
             }

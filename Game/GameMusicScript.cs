@@ -7,17 +7,17 @@ public class GameMusicScript : UnityEngine.MonoBehaviour
 		
 	private  float  gain = 0.65f;
 	
-	private  float  musicslider = (float)1;
+	private  float  musicslider = 1f;
 
 	private  bool  pauseMute;
 	
 	private  bool  overlayMute;
 	
-	private  float  muteGain = (float)1;
+	private  float  muteGain = 1f;
 	
-	private  float  muteGainGoal = (float)1;
+	private  float  muteGainGoal = 1f;
 	
-	private  float  level = (float)1;
+	private  float  level = 1f;
 	
 	private  float  volumeLevelTo;
 	
@@ -36,7 +36,7 @@ public class GameMusicScript : UnityEngine.MonoBehaviour
 	{
 		UnityEngine.Debug.Log("start game music script...");
 		number = -1;
-		level = volumeLevelTo = volumeLevelFrom = (float)1;
+		level = volumeLevelTo = volumeLevelFrom = 1f;
 		zaldeLix.Title.LoadData("musicslider", delegate(byte[]  data, zaldeLix.Title.TITLEDATA_RESULT_CODE  resultCode) {
 			
 			if(resultCode == zaldeLix.Title.TITLEDATA_RESULT_CODE.SUCCEED)
@@ -45,17 +45,17 @@ public class GameMusicScript : UnityEngine.MonoBehaviour
 				try {
 					
 					musicslider = System.BitConverter.ToSingle(data, 0);
-					UnityEngine.Debug.Log((System.String)("ms = " + (object)this.musicslider));
+					UnityEngine.Debug.Log("ms = " + this.musicslider);
 				}
 				catch (System.Exception) {
 					UnityEngine.Debug.Log("error!");
-					musicslider = (float)1;
+					musicslider = 1f;
 				}
 			}
 			else
 		{
 				UnityEngine.Debug.Log("set music slider to default");
-				musicslider = (float)1;
+				musicslider = 1f;
 			}
 		}
 		);
@@ -82,7 +82,7 @@ public class GameMusicScript : UnityEngine.MonoBehaviour
 		}
 		if(muteGain != muteGainGoal)
 		{
-			muteGain = UnityEngine.Mathf.MoveTowards(muteGain, muteGainGoal, (float)1 * UnityEngine.Time.unscaledDeltaTime);
+			muteGain = UnityEngine.Mathf.MoveTowards(muteGain, muteGainGoal, 1f * UnityEngine.Time.unscaledDeltaTime);
 			__set();
 		}
 	}
@@ -94,7 +94,7 @@ public class GameMusicScript : UnityEngine.MonoBehaviour
 		panLength = t;
 		if(panLength <= 0)
 			{
-			panLength = (float)1;
+			panLength = 1f;
 		}
 		timer = panLength;
 	}
@@ -102,7 +102,7 @@ public class GameMusicScript : UnityEngine.MonoBehaviour
 	public virtual void  setVolume(float  l)
 	{
 		level = UnityEngine.Mathf.Clamp01(l);
-		timer = -(float)1;
+		timer = -1f;
 		volumeLevelFrom = level;
 		volumeLevelTo = level;
 		__set();
@@ -113,7 +113,7 @@ public class GameMusicScript : UnityEngine.MonoBehaviour
 		if(mute != pauseMute)
 		{
 			pauseMute = mute;
-			muteGainGoal = pauseMute || overlayMute ? (float)0 : (float)1;
+			muteGainGoal = pauseMute || overlayMute ? 0f : 1f;
 		}
 	}
 	
@@ -122,7 +122,7 @@ public class GameMusicScript : UnityEngine.MonoBehaviour
 		if(mute != overlayMute)
 		{
 			overlayMute = mute;
-			muteGainGoal = pauseMute || overlayMute ? (float)0 : (float)1;
+			muteGainGoal = pauseMute || overlayMute ? 0f : 1f;
 		}
 	}
 	
@@ -135,13 +135,13 @@ public class GameMusicScript : UnityEngine.MonoBehaviour
 		}
 		else
 		{
-			newNumber = (int)GameManagerScript.getWorldIndexFromWorld(world) + 1;
+			newNumber = GameManagerScript.getWorldIndexFromWorld(world) + 1;
 		}
 		if(number == newNumber || newNumber < 0 || newNumber >= this.musicFiles.Length)
 		{
 			return;
 		}
-		if((UnityEngine.Object)(this.musicFiles[newNumber]) != (UnityEngine.Object)null)
+		if(this.musicFiles[newNumber] != null)
 		{
 			number = newNumber;
 			GetComponent<UnityEngine.AudioSource>().clip = this.musicFiles[number];
@@ -157,7 +157,7 @@ public class GameMusicScript : UnityEngine.MonoBehaviour
 	{
 		musicslider = UnityEngine.Mathf.Clamp01(amount);
 		__set();
-		UnityEngine.Debug.Log((System.String)("saving..." + (object)musicslider));
+		UnityEngine.Debug.Log("saving..." + musicslider);
 		
 		zaldeLix.Title.SaveData("musicslider", System.BitConverter.GetBytes(musicslider), delegate(zaldeLix.Title.TITLEDATA_RESULT_CODE  resultCode) {
 			

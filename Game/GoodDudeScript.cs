@@ -22,7 +22,7 @@ public class GoodDudeScript : UnityEngine.MonoBehaviour
 	{
 		state = 1;
 		canSeePlayer = false;
-		transform.localScale = new UnityEngine.Vector3((float)1, (float)1, (float)1);
+		transform.localScale = new UnityEngine.Vector3(1f, 1f, 1f);
 		transform.localEulerAngles = eulers;
 	}
 	
@@ -39,8 +39,8 @@ public class GoodDudeScript : UnityEngine.MonoBehaviour
 		{
 			if(transform.localScale.x > 0)
 			{
-				transform.localScale = transform.localScale - new UnityEngine.Vector3((float)1, (float)1, (float)1) * UnityEngine.Time.deltaTime * 3;
-				transform.LookAt(transform.position + UnityEngine.Vector3.Lerp(deathForward, swallowDir, (float)1 - transform.localScale.x));
+				transform.localScale = transform.localScale - new UnityEngine.Vector3(1f, 1f, 1f) * UnityEngine.Time.deltaTime * 3;
+				transform.LookAt(transform.position + UnityEngine.Vector3.Lerp(deathForward, swallowDir, 1f - transform.localScale.x));
 			}
 			else
 			{

@@ -50,7 +50,7 @@ public class GreenBushScript : UnityEngine.MonoBehaviour
 			{
 				animTime = 1;
 			}
-			transform.localScale = UnityEngine.Vector3.Lerp(scale, new UnityEngine.Vector3((float)0, (float)0, (float)0), animTime);
+			transform.localScale = UnityEngine.Vector3.Lerp(scale, new UnityEngine.Vector3(0f, 0f, 0f), animTime);
 			transform.position = UnityEngine.Vector3.Lerp(position, swallowPos, animTime);
 		}
 	}
@@ -63,7 +63,7 @@ public class GreenBushScript : UnityEngine.MonoBehaviour
 		state = 0;
 		swallowPos = pos;
 		transform.GetComponent<UnityEngine.Collider>().isTrigger = true;
-		GetComponent<UnityEngine.AudioSource>().pitch = 3 - UnityEngine.Mathf.Clamp((transform.localScale.x + transform.localScale.y + transform.localScale.z) / 3, (float)1, (float)2);
+		GetComponent<UnityEngine.AudioSource>().pitch = 3 - UnityEngine.Mathf.Clamp((transform.localScale.x + transform.localScale.y + transform.localScale.z) / 3, 1f, 2f);
 		GetComponent<UnityEngine.AudioSource>().clip = hurt;
 		GetComponent<UnityEngine.AudioSource>().Play();
 		return 		true;

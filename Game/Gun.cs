@@ -1,7 +1,7 @@
 [System.Serializable]
 public class Gun : UnityEngine.MonoBehaviour
 {
-	public  float  walkTimer = (float)0;
+	public  float  walkTimer = 0f;
 
 	public  UnityEngine.Vector3  localPos;
 	
@@ -9,12 +9,12 @@ public class Gun : UnityEngine.MonoBehaviour
 	
 	public  UnityEngine.Vector3  parentVelocity;
 	
-	private  float  recoil = (float)0;
+	private  float  recoil = 0f;
 	
-	private  float  rotorSpeed = (float)0;
+	private  float  rotorSpeed = 0f;
 
 	
-	private  float  gunReloadPeriod = (float)2;
+	private  float  gunReloadPeriod = 2f;
 
 	public  UnityEngine.Transform  rotor1;
 	
@@ -49,7 +49,7 @@ public class Gun : UnityEngine.MonoBehaviour
 		Gun This = this;
 		localPos = transform.localPosition;
 		buckleFrontLocalPos = buckleFront.localPosition;
-		restartButtonTimer = backButtonTimer = -(float)1;
+		restartButtonTimer = backButtonTimer = -1f;
 		suggestRestartButton.SetActive(false);
 		recoil = rotorSpeed = 0;
 		This.changeToColor(GameManagerScript.getGunColor());
@@ -66,7 +66,7 @@ public class Gun : UnityEngine.MonoBehaviour
 		if(backButtonTimer < 0)
 		{
 			GameManagerScript.playMenuItemSound();
-			backButtonTimer = (float)6;
+			backButtonTimer = 6f;
 		}
 		return false;
 	}
@@ -82,7 +82,7 @@ public class Gun : UnityEngine.MonoBehaviour
 	
 	public virtual void  reset()
 	{
-		restartButtonTimer = backButtonTimer = -(float)1;
+		restartButtonTimer = backButtonTimer = -1f;
 		suggestRestartButton.SetActive(false);
 	}
 	
@@ -102,25 +102,25 @@ public class Gun : UnityEngine.MonoBehaviour
 		Gun This = this;
 		if(GameManagerScript.GetIsPromptShown())
 		{
-			backButtonTimer = -(float)1;
+			backButtonTimer = -1f;
 			return;
 		}
 		if(backButtonTimer > 0)
 		{
 			backButtonTimer -= UnityEngine.Time.deltaTime * 4;
 		}
-		suggestBackButton.transform.localScale = new UnityEngine.Vector3((float)1, (float)1, (float)1) * UnityEngine.Mathf.Clamp(backButtonTimer, (float)0, (float)1);
+		suggestBackButton.transform.localScale = new UnityEngine.Vector3(1f, 1f, 1f) * UnityEngine.Mathf.Clamp(backButtonTimer, 0f, 1f);
 		if(restartButtonTimer > 0)
 		{
 			restartButtonTimer += UnityEngine.Time.deltaTime;
 			if(restartButtonTimer > 1.57f)
 			{
-				restartButtonTimer = -(float)1;
+				restartButtonTimer = -1f;
 				suggestRestartButton.SetActive(false);
 			}
 			else
 			{
-				suggestRestartButton.transform.localScale = new UnityEngine.Vector3((float)1, (float)1, (float)1) * UnityEngine.Mathf.Clamp((float)3 * UnityEngine.Mathf.Abs(UnityEngine.Mathf.Sin((float)2 * restartButtonTimer)), (float)0, (float)1);
+				suggestRestartButton.transform.localScale = new UnityEngine.Vector3(1f, 1f, 1f) * UnityEngine.Mathf.Clamp(3f * UnityEngine.Mathf.Abs(UnityEngine.Mathf.Sin(2f * restartButtonTimer)), 0f, 1f);
 			}
 		}
 		recoil -= UnityEngine.Time.deltaTime;
@@ -128,13 +128,13 @@ public class Gun : UnityEngine.MonoBehaviour
 		{
 			recoil = 0;
 		}
-		buckleFront.localPosition = buckleFrontLocalPos + new UnityEngine.Vector3((float)0, (float)0, -recoil * recoil * 3);
+		buckleFront.localPosition = buckleFrontLocalPos + new UnityEngine.Vector3(0f, 0f, -recoil * recoil * 3);
 		transform.localPosition = localPos;
-		UnityEngine.Vector3 recoilOffset = transform.TransformDirection(new UnityEngine.Vector3((float)0, (UnityEngine.Mathf.Sin(recoil)) * 0.2f, (UnityEngine.Mathf.Sin(recoil)) * -1.2f));
-		UnityEngine.Vector3 moveOffset = transform.TransformDirection(new UnityEngine.Vector3(UnityEngine.Mathf.Cos(walkTimer * 1.5f) * 0.05f, UnityEngine.Mathf.Abs(UnityEngine.Mathf.Sin(walkTimer * 1.5f)) * 0.1f, (float)0));
-		inertiaDelta -= (inertiaDelta - (-(parentVelocity) * 0.8f) - recoilOffset * (float)100 - moveOffset * (float)100) * UnityEngine.Time.deltaTime * (float)10;
-		transform.localPosition = transform.localPosition + transform.InverseTransformDirection(inertiaDelta) / (float)50;
-		rotor1.transform.Rotate((float)0, (float)0, UnityEngine.Time.deltaTime * -(rotorSpeed) * rotorSpeed / 2);
+		UnityEngine.Vector3 recoilOffset = transform.TransformDirection(new UnityEngine.Vector3(0f, (UnityEngine.Mathf.Sin(recoil)) * 0.2f, (UnityEngine.Mathf.Sin(recoil)) * -1.2f));
+		UnityEngine.Vector3 moveOffset = transform.TransformDirection(new UnityEngine.Vector3(UnityEngine.Mathf.Cos(walkTimer * 1.5f) * 0.05f, UnityEngine.Mathf.Abs(UnityEngine.Mathf.Sin(walkTimer * 1.5f)) * 0.1f, 0f));
+		inertiaDelta -= (inertiaDelta - (-(parentVelocity) * 0.8f) - recoilOffset * 100f - moveOffset * 100f) * UnityEngine.Time.deltaTime * 10f;
+		transform.localPosition = transform.localPosition + transform.InverseTransformDirection(inertiaDelta) / 50f;
+		rotor1.transform.Rotate(0f, 0f, UnityEngine.Time.deltaTime * -(rotorSpeed) * rotorSpeed / 2);
 		if(UnityEngine.EventSystems.MyStandaloneInputModule.GetNextGunColorDown() || UnityEngine.EventSystems.MyStandaloneInputModule.GetPrevGunColorDown())
 		{
 			UnityEngine.Debug.Log("Get gun color!");
@@ -163,7 +163,7 @@ public class Gun : UnityEngine.MonoBehaviour
 				colorNumbers.Add(4);
 				cnums += "4 , ";
 			}
-			UnityEngine.Debug.Log((System.String)("cnums = " + (object)cnums));
+			UnityEngine.Debug.Log("cnums = " + cnums);
 			int  curColorIndex = colorNumbers.IndexOf(GameManagerScript.getGunColor());
 			int  newColorIndex = curColorIndex;
 			if(UnityEngine.EventSystems.MyStandaloneInputModule.GetNextGunColorDown())
@@ -229,7 +229,7 @@ public class Gun : UnityEngine.MonoBehaviour
 		newInstance.transform.localScale = new UnityEngine.Vector3((newInstance.transform.localScale).x , scale , (newInstance.transform.localScale).z);
 		newInstance.speed = 20f;
 		newInstance.GetComponent<UnityEngine.Rigidbody>().velocity = transform.TransformDirection(UnityEngine.Vector3.forward * 30);
-		GetComponent<UnityEngine.AudioSource>().pitch = (float)1 + 0.3f * (float)UnityEngine.Random.Range(0, 100) / 100;
+		GetComponent<UnityEngine.AudioSource>().pitch = 1f + 0.3f * (float)UnityEngine.Random.Range(0, 100) / 100;
 		if(!GameManagerScript.classAudio.mute)
 			{
 			GetComponent<UnityEngine.AudioSource>().Play();

@@ -1,7 +1,7 @@
 [System.Serializable]
 public class IcicleScript : UnityEngine.MonoBehaviour
 {
-	private  float  sinkTime = (float)1;
+	private  float  sinkTime = 1f;
 
 	private  UnityEngine.Vector3  localPosition;
 
@@ -19,7 +19,7 @@ public class IcicleScript : UnityEngine.MonoBehaviour
 	
 	public virtual void  trigger()
 	{
-		GetComponent<UnityEngine.AudioSource>().pitch = (float)1.5f + (float)UnityEngine.Random.Range(0, 100) / 100;
+		GetComponent<UnityEngine.AudioSource>().pitch = 1.5f + (float)UnityEngine.Random.Range(0, 100) / 100;
 		GetComponent<UnityEngine.AudioSource>().Play();
 		transform.GetComponent<UnityEngine.Collider>().enabled = false;
 		transform.GetComponent<UnityEngine.Renderer>().enabled = false;

@@ -98,7 +98,7 @@ public class DudeTurretScript : MonoBehaviour {
 		Vector3 displacement = pos-transform.position;
 		displacement = Vector3.Cross(deathForward,displacement);
 		swallowDir = Vector3.Normalize(Vector3.Cross(displacement,deathForward))*5;
-		GetComponent<AudioSource>().clip = hurtSounds[(int)Mathf.Floor((float)Random.Range(0,hurtSounds.Length))];
+		GetComponent<AudioSource>().clip = hurtSounds[(int)Mathf.Floor(Random.Range(0,hurtSounds.Length))];
 		GetComponent<AudioSource>().pitch = 1.2f;
 		if(!GameManagerScript.classAudio.mute)GetComponent<AudioSource>().Play();
 

@@ -31,12 +31,12 @@ public class ForestDudeScript : UnityEngine.MonoBehaviour
 
   public virtual void reset()
   {
-    if (((UnityEngine.Component)this.transform).GetComponent<UnityEngine.Light>()) ((UnityEngine.Component)this.transform).GetComponent<UnityEngine.Light>().range = 10;
+    if (this.transform.GetComponent<UnityEngine.Light>()) this.transform.GetComponent<UnityEngine.Light>().range = 10;
     this.state = 1;
     this.canSeePlayer = false;
     this.transform.localScale = new UnityEngine.Vector3(1, 1, 1);
     this.transform.localEulerAngles = this.eulers;
-    ((UnityEngine.Component)this.transform).GetComponent<UnityEngine.Collider>().isTrigger = false;
+    this.transform.GetComponent<UnityEngine.Collider>().isTrigger = false;
   }
 
   public virtual void Start()
@@ -98,15 +98,15 @@ public class ForestDudeScript : UnityEngine.MonoBehaviour
   public virtual void step(UnityEngine.Vector3 pos)
   {
     this.state = 0;
-    ((UnityEngine.Component)this.transform).GetComponent<UnityEngine.Collider>().isTrigger = true;
+    this.transform.GetComponent<UnityEngine.Collider>().isTrigger = true;
     this.deathForward = this.transform.forward;
 
     UnityEngine.Vector3 right = pos - this.transform.position;
     right = UnityEngine.Vector3.Cross(this.deathForward, right);
     this.swallowDir = UnityEngine.Vector3.Normalize(UnityEngine.Vector3.Cross(right, this.deathForward)) * 5;
 
-    ((UnityEngine.Component)this).GetComponent<UnityEngine.AudioSource>().clip = this.hurtSounds[(int)(UnityEngine.Mathf.Floor(UnityEngine.Random.Range(0, this.hurtSounds.Length)))];
-    ((UnityEngine.Component)this).GetComponent<UnityEngine.AudioSource>().Play();
+    this.GetComponent<UnityEngine.AudioSource>().clip = this.hurtSounds[(int)(UnityEngine.Mathf.Floor(UnityEngine.Random.Range(0, this.hurtSounds.Length)))];
+    this.GetComponent<UnityEngine.AudioSource>().Play();
     LevelManagerScript.defeatAt(this.transform.position + UnityEngine.Vector3.up);
   }
 }

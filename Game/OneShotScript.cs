@@ -25,7 +25,7 @@ public class OneShotScript : MonoBehaviour
     // Use this for initialization
     public virtual void Start()
     {
-        (this.transform.GetComponent<Renderer>() as Renderer).enabled = false;
+        this.transform.GetComponent<Renderer>().enabled = false;
         if (playerHead == null)
             playerHead = GameObject.Find("Head").transform;
 

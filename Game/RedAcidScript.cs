@@ -15,7 +15,7 @@ public class RedAcidScript : MonoBehaviour
         this.state = 1;
         this.transform.localPosition = position;
         this.transform.localScale = scale;
-        (this.transform.GetComponent<Collider>() as Collider).enabled = true;
+        this.transform.GetComponent<Collider>().enabled = true;
         this.animTime = 0;
     }
     public virtual void Start()
@@ -54,7 +54,7 @@ public class RedAcidScript : MonoBehaviour
             swallowPos = this.transform.parent.InverseTransformPoint(pos);
         else
             swallowPos = pos;
-        (this.transform.GetComponent<Collider>() as Collider).enabled = false;
+        this.transform.GetComponent<Collider>().enabled = false;
 
         this.GetComponent<AudioSource>().pitch = 3 - Mathf.Clamp((this.transform.localScale.x + this.transform.localScale.y + this.transform.localScale.z) / 3, 1, 2);
         if (!GameManagerScript.classAudio.mute)

@@ -11,7 +11,7 @@ public class DudeGuyScript : MonoBehaviour {
 	// Use this for initialization
 	public void reset(){
 		aimable.reset();
-		state=1;transform.localEulerAngles=eulers;transform.localScale=new Vector3(1,1,1);transform.transform.GetComponent<Collider>().enabled=true;deathDir=1;
+		state=1;transform.localEulerAngles=eulers;transform.localScale=new Vector3(1,1,1);transform.GetComponent<Collider>().enabled=true;deathDir=1;
 	}
 	void Start () { up=transform.up; eulers=transform.localEulerAngles;
 		reset();
@@ -38,7 +38,7 @@ public class DudeGuyScript : MonoBehaviour {
 
 			aimable.kill();
 		state=0;if(!GameManagerScript.classAudio.mute)GetComponent<AudioSource>().Play();
-		LevelManagerScript.defeatAt(transform.position+Vector3.up);transform.transform.GetComponent<Collider>().enabled=false;
+		LevelManagerScript.defeatAt(transform.position+Vector3.up);transform.GetComponent<Collider>().enabled=false;
 			deathDir = ((((transform.InverseTransformDirection(Vector3.Cross( collision.collider.transform.forward, collision.collider.transform.position-transform.position ))).y)*1)<=0?-1:1);
 			LevelManagerScript.attemptRefund(collision.collider.gameObject);
 		}

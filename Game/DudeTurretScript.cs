@@ -23,9 +23,9 @@ public class DudeTurretScript : MonoBehaviour {
 		if(aimable!=null)aimable.reset();
 		
 		lastShot=-999;
-		if(transform.transform.GetComponent<Light>()) transform.transform.GetComponent<Light>().range=10;
+		if(transform.GetComponent<Light>()) transform.GetComponent<Light>().range=10;
 		state=1;transform.localScale=new Vector3(1,1,1);
-		transform.localEulerAngles=eulers;transform.transform.GetComponent<Collider>().enabled=true;
+		transform.localEulerAngles=eulers;transform.GetComponent<Collider>().enabled=true;
 		if(transform.parent!=null) attachedDrone=transform.parent.GetComponent("DroneScript") as DroneScript;
 	}
 	public AudioClip[] hurtSounds;
@@ -42,7 +42,7 @@ public class DudeTurretScript : MonoBehaviour {
 		transform.localScale-=new Vector3(1,1,1)*Time.deltaTime*3;
 		transform.LookAt(transform.position+Vector3.Lerp(deathForward,swallowDir,1-transform.localScale.x));
 		
-	if(transform.transform.GetComponent<Light>()) transform.transform.GetComponent<Light>().range=10*transform.localScale.x;
+	if(transform.GetComponent<Light>()) transform.GetComponent<Light>().range=10*transform.localScale.x;
 
 		}
 		
@@ -92,7 +92,7 @@ public class DudeTurretScript : MonoBehaviour {
 	public int state_;
 	public void kill(Vector3 pos){if(state==1){
 			if(aimable!=null)aimable.kill();
-		state=0;transform.transform.GetComponent<Collider>().enabled=false;if(attachedDrone!=null) attachedDrone.destroy();
+		state=0;transform.GetComponent<Collider>().enabled=false;if(attachedDrone!=null) attachedDrone.destroy();
 
 		deathForward=transform.forward;
 		Vector3 displacement = pos-transform.position;

@@ -134,7 +134,7 @@ public class Gun : UnityEngine.MonoBehaviour
 		UnityEngine.Vector3 moveOffset = transform.TransformDirection(new UnityEngine.Vector3(UnityEngine.Mathf.Cos(walkTimer * 1.5f) * 0.05f, UnityEngine.Mathf.Abs(UnityEngine.Mathf.Sin(walkTimer * 1.5f)) * 0.1f, 0f));
 		inertiaDelta -= (inertiaDelta - (-(parentVelocity) * 0.8f) - recoilOffset * 100f - moveOffset * 100f) * UnityEngine.Time.deltaTime * 10f;
 		transform.localPosition = transform.localPosition + transform.InverseTransformDirection(inertiaDelta) / 50f;
-		rotor1.transform.Rotate(0f, 0f, UnityEngine.Time.deltaTime * -(rotorSpeed) * rotorSpeed / 2);
+		rotor1.Rotate(0f, 0f, UnityEngine.Time.deltaTime * -(rotorSpeed) * rotorSpeed / 2);
 		if(UnityEngine.EventSystems.MyStandaloneInputModule.GetNextGunColorDown() || UnityEngine.EventSystems.MyStandaloneInputModule.GetPrevGunColorDown())
 		{
 			UnityEngine.Debug.Log("Get gun color!");

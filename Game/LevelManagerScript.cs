@@ -515,8 +515,8 @@ public class LevelManagerScript : MonoBehaviour
 
 	public virtual void fillSpyCameraManager(string text)
 	{
-		spyCameraManager.transform.Find(text).transform.position = flycamera.transform.position;
-		spyCameraManager.transform.Find(text).transform.rotation = flycamera.transform.rotation;
+		spyCameraManager.transform.Find(text).position = flycamera.transform.position;
+		spyCameraManager.transform.Find(text).rotation = flycamera.transform.rotation;
 		spyCameraManager.transform.Find(text).gameObject.SetActive(true);
 	}
 

@@ -57,7 +57,7 @@ public class OptionsUIScript : MonoBehaviour
         creditsMenu.SetActive(false);
         rebindMenu.SetActive(false);
 
-        GameObject toEnable = optionsMenu.gameObject;
+        GameObject toEnable = optionsMenu;
         switch (name)
         {
             case "main":

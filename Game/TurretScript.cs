@@ -26,7 +26,7 @@ public class TurretScript : MonoBehaviour
 	{
 		state = 1;
 		playerHead = GameObject.Find("Head").transform;
-		gun = transform.Find("AutoGun").transform;
+		gun = transform.Find("AutoGun");
 	}
 
 	// Update is called once per frame

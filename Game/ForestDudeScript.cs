@@ -53,8 +53,6 @@ public class ForestDudeScript : UnityEngine.MonoBehaviour
   // Update is called once per frame
   public virtual void Update()
   {
-    bool tru = true;
-
     if (LevelManagerScript.gameState != GameState.gsPlaying) return;
 
     if (this.state == 0)
@@ -87,7 +85,7 @@ public class ForestDudeScript : UnityEngine.MonoBehaviour
       } else
       {
         // Don't look at anything.
-        if (this.canSeePlayer == tru) // Emoticon display
+        if (this.canSeePlayer) // Emoticon display
           this.canSeePlayer = false;
       }
     }

@@ -640,17 +640,15 @@ public class LevelManagerScript : MonoBehaviour
 
 	public static bool isPlayersBullet(GameObject go)
 	{
-		bool flag = true;
 		Bullet bullet = go.GetComponent("Bullet") as Bullet;
-		return bullet.refundable == flag;
+		return bullet.refundable;
 	}
 
 	public static bool attemptRefund(GameObject go)
 	{
-		bool flag = true;
 		Bullet bullet = go.GetComponent("Bullet") as Bullet;
 		bool refunded;
-		if (bullet.refundable == flag)
+		if (bullet.refundable)
 		{
 			bullet.refundable = false;
 			refundBullet();
@@ -861,10 +859,9 @@ public class LevelManagerScript : MonoBehaviour
 
 	public static void playerForwardButton()
 	{
-		bool flag = true;
 		if (LevelManagerScript.gameState == GameState.gsFinished)
 		{
-			if (LevelManagerScript.success == flag)
+			if (LevelManagerScript.success)
 			{
 				if (frontend.isDone())
 				{

@@ -190,8 +190,7 @@ public class OptionsUIScript : MonoBehaviour
 			sfxText.text = "sfx off";
 
 
-        bool toggwat = true;
-        if (UserProgressData.GetReadyPause() == toggwat)
+        if (UserProgressData.GetReadyPause())
             readyPauseText.text = "ready pause YES";
         else
             readyPauseText.text = "ready pause NO";

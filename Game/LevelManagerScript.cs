@@ -212,8 +212,7 @@ public class LevelManagerScript : MonoBehaviour
 		}
 		GameObject newResetLimit = new GameObject("ResetLimit");
 		Vector3 position = newResetLimit.transform.position;
-		int fallHeight = -100;
-		position.y = (float)fallHeight;
+		position.y = -100f;
 		newResetLimit.transform.position = position;
 		return -100f;
 	}
@@ -447,9 +446,8 @@ public class LevelManagerScript : MonoBehaviour
 		bulletHitObject.GetComponent<AudioSource>().clip = (AudioClip)Resources.Load("hitsound", typeof(AudioClip));
 		if (player.transform.position.y < LevelManagerScript.GetFallHeight())
 		{
-			float y = player.transform.position.y - 10f;
 			Vector3 position = GameObject.Find("ResetLimit").transform.position;
-			position.y = y;
+			position.y = player.transform.position.y - 10f;
 			GameObject.Find("ResetLimit").transform.position = position;
 		}
 		GameManagerScript.refreshLeaderboard();
@@ -584,7 +582,6 @@ public class LevelManagerScript : MonoBehaviour
 			int timeForCurrentLevel = GameManagerScript.getTimeForCurrentLevel();
 			int levelData = 0;
 			int dataForCurrentLevel = GameManagerScript.getDataForCurrentLevel();
-			levelData = 0;
 			frontend.refreshLevelScorecard(SceneManager.GetActiveScene().name);
 			if (LevelManagerScript.enemiesDefeated == LevelManagerScript.numEnemies)
 			{
@@ -821,14 +818,12 @@ public class LevelManagerScript : MonoBehaviour
 		{
 			normalized.y = normalized.z;
 		}
-		float x = normalized.x * 0.7f;
 		Vector3 localPosition = hitMarker.transform.localPosition;
-		localPosition.x = x;
+		localPosition.x = normalized.x * 0.7f;
 		hitMarker.transform.localPosition = localPosition;
-		float y = normalized.y * 0.6f;
-		Vector3 localPosition2 = hitMarker.transform.localPosition;
-		localPosition2.y = y;
-		hitMarker.transform.localPosition = localPosition2;
+		localPosition = hitMarker.transform.localPosition;
+		localPosition.y = normalized.y * 0.6f;
+		hitMarker.transform.localPosition = localPosition;
 		hitMarker.GetComponent<ParticleEmitter>().Emit();
 	}
 

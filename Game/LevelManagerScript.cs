@@ -307,7 +307,7 @@ public class LevelManagerScript : MonoBehaviour
 		secretStar = GameObject.Find("SecretStar").GetComponent("FFScript") as FFScript;
 		loading = GameObject.Find("loading").transform;
 		loading.GetComponent<Renderer>().enabled = false;
-		frontend.levelNumberText.text = string.Empty + "" + (1 + GameManagerScript.getWorldIndexFromWorld(GameManagerScript.currentWorld)) + "-" + (1 + GameManagerScript.getLevelIndexInWorld(GameManagerScript.currentWorld, SceneManager.GetActiveScene().name));
+		frontend.levelNumberText.text = (1 + GameManagerScript.getWorldIndexFromWorld(GameManagerScript.currentWorld)) + "-" + (1 + GameManagerScript.getLevelIndexInWorld(GameManagerScript.currentWorld, SceneManager.GetActiveScene().name));
 		maincamera = GameObject.Find("Main Camera").GetComponent("Camera") as Camera;
 		flycamera = UnityEngine.Object.Instantiate((Camera)Resources.Load("Fly Camera", typeof(Camera)));
 		maincamera.backgroundColor = new Color(0.886f, 0.886f, 0.886f, 1f);
@@ -732,7 +732,7 @@ public class LevelManagerScript : MonoBehaviour
 	{
 		if (LevelManagerScript.bulletsPurchased > 0)
 		{
-			return 1f - (float)LevelManagerScript.bulletsWasted * 1f / (float)LevelManagerScript.bulletsPurchased;
+			return 1f - (float)LevelManagerScript.bulletsWasted / LevelManagerScript.bulletsPurchased;
 		}
 		return 0f;
 	}

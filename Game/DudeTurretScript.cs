@@ -54,8 +54,8 @@ public class DudeTurretScript : MonoBehaviour {
 		else{
 			RaycastHit hit = new RaycastHit();
 			Vector3 dir = playerHead.position-transform.position;
-			int layerMast = ((1<<8) | (1<<9) | (1<<10) | (1<<15));
-			if(Physics.Raycast(transform.position,dir,out hit,Mathf.Infinity,~layerMast)){
+			int layerMask = ((1<<8) | (1<<9) | (1<<10) | (1<<15));
+			if(Physics.Raycast(transform.position,dir,out hit,Mathf.Infinity,~layerMask)){
 				bool hitPlayer=hit.collider.transform.root.tag=="Player"?true:false;
 
 				if(hitPlayer){

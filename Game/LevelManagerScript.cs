@@ -323,9 +323,9 @@ public class LevelManagerScript : MonoBehaviour
 			spyCameraManager = new GameObject("SpyCameraManager");
 			for (int i = 0; i < 10; i++)
 			{
-				GameObject obj = new GameObject("spycam" + i);
-				obj.transform.parent = spyCameraManager.transform;
-				obj.SetActive(false);
+				GameObject spycam = new GameObject("spycam" + i);
+				spycam.transform.parent = spyCameraManager.transform;
+				spycam.SetActive(false);
 			}
 			spyCameras = new Transform[0];
 		}

@@ -51,14 +51,14 @@ public class ObjectPlacerScript : MonoBehaviour
 
                 if (success)
                 {
-                    GameObject sss;
-                    sss = GameObject.Instantiate(this.@object);
+                    GameObject placed;
+                    placed = GameObject.Instantiate(this.@object);
 
-                    sss.transform.parent = GrassManager.transform;
-                    sss.transform.position = hit.point + this.transform.up * this.groundClearance;
+                    placed.transform.parent = GrassManager.transform;
+                    placed.transform.position = hit.point + this.transform.up * this.groundClearance;
 
                     jitter = Random.insideUnitSphere;
-                    sss.transform.localScale = sss.transform.localScale + new Vector3(this.scaleJitter.x * jitter.x, this.scaleJitter.y * jitter.y, this.scaleJitter.z * jitter.z);
+                    placed.transform.localScale = placed.transform.localScale + new Vector3(this.scaleJitter.x * jitter.x, this.scaleJitter.y * jitter.y, this.scaleJitter.z * jitter.z);
                 }
             }
 

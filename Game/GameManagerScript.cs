@@ -617,25 +617,25 @@ public class GameManagerScript : MonoBehaviour {
 	
 	public static float getAchWorldCompletion(string world){
 		
-		float val = 0;
+		float stars = 0;
 		
 		string[] s = worldLevelHashtable[world];
 			
-		foreach (string ua in s){
+		foreach (string level in s){
 	
-			int levelData = getDataForLevel(ua);
+			int levelData = getDataForLevel(level);
 					
 			if((levelData & 1) == 1)
-				val +=1; //completed
+				stars +=1; //completed
 			if((levelData & 2) == 2)
-				val +=1; //time
+				stars +=1; //time
 			if((levelData & 4) == 4)
-				val +=1; //shot
+				stars +=1; //shot
 		}
 		
 		float totalPossible = 3.0f * worldLevelHashtable[world].Length;
 		
-		return val/totalPossible;
+		return stars/totalPossible;
 		
 	}
 	
@@ -873,7 +873,6 @@ public class GameManagerScript : MonoBehaviour {
 	public static void toggleSFX(){
 		classAudio.mute = !classAudio.mute;
 		
-		string k = "sfx";
 		int val;
 		
 		if(classAudio.mute) //am I on mute now?
@@ -881,7 +880,7 @@ public class GameManagerScript : MonoBehaviour {
 		else
 			val = 1;
 		
-		Title.SaveData(k, BitConverter.GetBytes(val), (resultCode) => { });
+		Title.SaveData("sfx", BitConverter.GetBytes(val), (resultCode) => { });
 	}
 	
 	public static int getDataForLevel(string s){
@@ -913,16 +912,16 @@ public class GameManagerScript : MonoBehaviour {
 			
 			//update achievement
 			
-			float val = 0;
+			float gunParts = 0;
 
 			if(getSecretUnlocked("GUNPART2"))
-				val +=1;
+				gunParts +=1;
 			if(getSecretUnlocked("GUNPART3"))
-				val +=1;
+				gunParts +=1;
 			if(getSecretUnlocked("GUNPART4"))
-				val +=1;
+				gunParts +=1;
 			if(getSecretUnlocked("GUNPART5"))
-				val +=1;			
+				gunParts +=1;			
 				
 		
 		}
@@ -1184,45 +1183,44 @@ public class GameManagerScript : MonoBehaviour {
 					
 		
 		//check progress % completion
-		float val = 0;
+		float stars = 0;
 		float barVal = 0;
 		
 		foreach (KeyValuePair<string, string[]> kvp in worldLevelHashtable)
         {
         	string[] s = kvp.Value;
 			
-			foreach (string ua in s){
+			foreach (string level in s){
 	
-				int levelData = getDataForLevel(ua);
+				int levelData = getDataForLevel(level);
 					
 				if((levelData & 1) == 1)
-					val +=1; //completed
+					stars +=1; //completed
 				if((levelData & 2) == 2)
-					val +=1; //time
+					stars +=1; //time
 				if((levelData & 4) == 4)
-					val +=1; //shot
+					stars +=1; //shot
 			}
 			barVal += 3.0f * kvp.Value.Length;
         }
 		
 
-		int temp = (int)val;
-		player.SetStat("StatTotalStars", temp);
-		player.SetGameProgress(100f*val/barVal);
+		player.SetStat("StatTotalStars", (int)stars);
+		player.SetGameProgress(100f*stars/barVal);
 
 		
 		//check gun parts
-		float pro = 0;
+		float gunParts = 0;
 		if(getSecretUnlocked("GUNPART2"))
-			pro +=1;
+			gunParts +=1;
 		if(getSecretUnlocked("GUNPART3"))
-			pro +=1;
+			gunParts +=1;
 		if(getSecretUnlocked("GUNPART4"))
-			pro +=1;
+			gunParts +=1;
 		if(getSecretUnlocked("GUNPART5"))
-			pro +=1;
+			gunParts +=1;
 		
-		player.SetAchievement("AchGunPart", 100f*pro/4f);
+		player.SetAchievement("AchGunPart", 100f*gunParts/4f);
 		
 		
 		//check secrets

@@ -39,7 +39,7 @@ public class DudeGuyScript : MonoBehaviour {
 			aimable.kill();
 		state=0;if(!GameManagerScript.classAudio.mute)GetComponent<AudioSource>().Play();
 		LevelManagerScript.defeatAt(transform.position+Vector3.up);transform.GetComponent<Collider>().enabled=false;
-			deathDir = ((((transform.InverseTransformDirection(Vector3.Cross( collision.collider.transform.forward, collision.collider.transform.position-transform.position ))).y)*1)<=0?-1:1);
+			deathDir = (transform.InverseTransformDirection(Vector3.Cross( collision.collider.transform.forward, collision.collider.transform.position-transform.position )).y<=0?-1:1);
 			LevelManagerScript.attemptRefund(collision.collider.gameObject);
 		}
 	}

@@ -1345,15 +1345,15 @@ public class GameManagerScript : MonoBehaviour {
 		}	
 		
 		//store stats
-		if(player != null && player != null && player.isInActiveGameplay){
+		if(player != null && player.isInActiveGameplay){
 			player.SetStat("StatWorld1Stats", worldCompletionHashtable["city"]);
 			player.SetStat("StatWorld2Stats", worldCompletionHashtable["village"]);
 			player.SetStat("StatWorld3Stats", worldCompletionHashtable["forest"]);
 			player.SetStat("StatWorld4Stats", worldCompletionHashtable["swamp"]);
-			player.SetStat("StatWorld5Stats", worldCompletionHashtable["mountains"]);;
+			player.SetStat("StatWorld5Stats", worldCompletionHashtable["mountains"]);
 		}
 					
-		if(player != null && player != null && player.isInActiveGameplay){
+		if(player != null && player.isInActiveGameplay){
 			player.SetStat("StatWorld1Stars", worldStarCountHashtable["city"]);
 			player.SetStat("StatWorld2Stars", worldStarCountHashtable["village"]);
 			player.SetStat("StatWorld3Stars", worldStarCountHashtable["forest"]);

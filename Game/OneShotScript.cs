@@ -53,7 +53,7 @@ public class OneShotScript : MonoBehaviour
                 {
                     this.fired = true;
                     Bullet bullet = null;
-                    Vector3 firingDirection = this.transform.forward; ;
+                    Vector3 firingDirection = this.transform.forward;
 
                     firingDirection = firingDirection.normalized * 30 * this.speedMultiplier;
                     bullet = LevelManagerScript.spawnBullet(this.transform.position, this.transform.rotation);

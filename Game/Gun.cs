@@ -46,13 +46,12 @@ public class Gun : UnityEngine.MonoBehaviour
 	
 	public virtual void  Awake()
 	{
-		Gun This = this;
 		localPos = transform.localPosition;
 		buckleFrontLocalPos = buckleFront.localPosition;
 		restartButtonTimer = backButtonTimer = -1f;
 		suggestRestartButton.SetActive(false);
 		recoil = rotorSpeed = 0;
-		This.changeToColor(GameManagerScript.getGunColor());
+		changeToColor(GameManagerScript.getGunColor());
 	}
 
 
@@ -99,7 +98,6 @@ public class Gun : UnityEngine.MonoBehaviour
 	
 	public virtual void  Update()
 	{
-		Gun This = this;
 		if(GameManagerScript.GetIsPromptShown())
 		{
 			backButtonTimer = -1f;
@@ -184,7 +182,7 @@ public class Gun : UnityEngine.MonoBehaviour
 			}
 			if(newColorIndex != curColorIndex)
 			{
-				This.changeToColor(colorNumbers[newColorIndex]);
+				changeToColor(colorNumbers[newColorIndex]);
 				purge();
 				GameManagerScript.playMenuItemSound();
 			}

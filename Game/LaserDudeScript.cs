@@ -21,15 +21,14 @@ public void Start ()
    
 public void reset () {
    state = 1;
-   var a = startingRotation;
    
    // reset / straighten it up
    var v = transform.localEulerAngles;
-   v.y = a;
+   v.y = startingRotation;
    transform.localEulerAngles = v;
    
    v = feet.localEulerAngles;
-   v.y = -a;
+   v.y = -startingRotation;
    feet.localEulerAngles = v;
 }
 

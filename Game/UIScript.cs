@@ -12,12 +12,9 @@ public class UIScript : MonoBehaviour
 		
 		for(int i = 0; i < uiElements.Length; i ++)
 		{
-			float newIndY = newY;
 			Vector3 pos = uiElements[i].localPosition;
-			Vector3 tempPos = pos;
-			tempPos.y = newIndY;
-			pos = tempPos;
-			uiElements[i].localPosition = tempPos;
+			pos.y = newY;
+			uiElements[i].localPosition = pos;
 			
 			if (uiElements[i].gameObject.activeSelf) newY -= 50;
 		}

@@ -15,11 +15,9 @@ public class WhitenessScript : MonoBehaviour
 	public virtual void reset ()
 	{
 		timer = -1;
-		Color tempColor = transform.GetComponent<Renderer>().material.color;
-		Color newColor = tempColor;
-		newColor.a = 0f;
-		tempColor = newColor;
-		transform.GetComponent<Renderer>().material.color = tempColor;
+		Color color = transform.GetComponent<Renderer>().material.color;
+		color.a = 0f;
+		transform.GetComponent<Renderer>().material.color = color;
 		timeout = 1;
 	}
 	
@@ -43,13 +41,11 @@ public class WhitenessScript : MonoBehaviour
 		{
 			timer += Time.deltaTime;
 			
-			float a = Mathf.Clamp((timeout - timer) / (timeout), 0f, 1f);
+			float alpha = Mathf.Clamp((timeout - timer) / (timeout), 0f, 1f);
 			
-			Color tempColor = transform.GetComponent<Renderer>().material.color;
-			Color newColor = tempColor;
-			newColor.a = a;
-			tempColor = newColor;
-			transform.GetComponent<Renderer>().material.color = tempColor;
+			Color color = transform.GetComponent<Renderer>().material.color;
+			color.a = alpha;
+			transform.GetComponent<Renderer>().material.color = color;
 		}
 		
 		

@@ -3,16 +3,16 @@ public class IcicleScript : UnityEngine.MonoBehaviour
 {
 	private  float  sinkTime = 1f;
 
-	private  UnityEngine.Vector3  localPosition;
+	private  UnityEngine.Vector3  position;
 
 	public virtual void  Start()
 	{
-		localPosition = transform.position;
+		position = transform.position;
 	}
 	
 	public virtual void  reset()
 	{
-		transform.position = localPosition;
+		transform.position = position;
 		transform.GetComponent<UnityEngine.Collider>().enabled = true;
 		transform.GetComponent<UnityEngine.Renderer>().enabled = true;
 	}

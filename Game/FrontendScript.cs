@@ -224,8 +224,8 @@ public class FrontendScript : UnityEngine.MonoBehaviour
   public virtual bool isDone()
   {
     return showing == 1 ?
-      ((time <= 0 || time >= controlsTime) ? 1 == 1 : 1 == 0) :
-      (showing == 0 ? ((time <= 0 || time >= .7f) ? 1 == 1 : 1 == 0) : 1 == 1);
+      (time <= 0 || time >= controlsTime) :
+      (showing == 0 ? (time <= 0 || time >= .7f) : true);
   }
 
   public virtual void skip()

@@ -316,7 +316,7 @@ public class LevelManagerScript : MonoBehaviour
 		RenderSettings.fog = true;
 		RenderSettings.ambientLight = new Color(0f, 0f, 0f, 1f);
 		RenderSettings.fogColor = maincamera.backgroundColor;
-		RenderSettings.fogDensity = ((!(GameManagerScript.currentWorld == "swamp")) ? 0f : 0.08f);
+		RenderSettings.fogDensity = GameManagerScript.currentWorld == "swamp" ? 0.08f : 0f;
 		spyCameraManager = GameObject.Find("SpyCameraManager");
 		if (spyCameraManager == null)
 		{

@@ -91,8 +91,8 @@ namespace zaldeLix
 			public override bool Equals(object obj)
 			{
 				if (!(obj is Controller)) { return false; }
-				Controller obj2 = (Controller)obj;
-				return _controllerNumber == obj2.id;
+				Controller controller = (Controller)obj;
+				return _controllerNumber == controller.id;
 			}
 			public override int GetHashCode()
 			{

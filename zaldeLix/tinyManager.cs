@@ -950,7 +950,7 @@ namespace zaldeLix
                     else if (currentTab == Tab.CheckList)
                         {
                         // render certification check list area
-                        GUI.Box (_checkListArea.rect, _certCheckList.ToRichText ((int) Mathf.RoundToInt (scrollLine)), _checkListArea.style);
+                        GUI.Box (_checkListArea.rect, _certCheckList.ToRichText (Mathf.RoundToInt (scrollLine)), _checkListArea.style);
                         }
                     }
 

@@ -860,7 +860,7 @@ namespace zaldeLix
                         style = new GUIStyle ();
                         style.alignment = TextAnchor.UpperLeft;
                         style.normal.textColor = Color.white;
-                        style.fontSize = (int) Mathf.Min ((float) fontSize * Screen.width / 1280F, (float) fontSize * Screen.height / 720F);
+                        style.fontSize = (int) Mathf.Min ((float) fontSize * Screen.width / REFERENCE_WIDTH, (float) fontSize * Screen.height / REFERENCE_HEIGHT);
                         style.wordWrap = true;
                         style.richText = true;
                         style.normal.background = MakeTex ((int) size.x, (int) size.y, backgroundColor);

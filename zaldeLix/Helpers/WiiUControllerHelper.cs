@@ -43,8 +43,8 @@ namespace zaldeLix.Helpers
 			if ((Platforms.host == Platforms.WiiU) && (!_isInitialized))
 			{
 				_isInitialized = true;
-				_controllerTypes = new ControllerType[5];
-				_disconnectedTime = new int[5];
+				_controllerTypes = new ControllerType[MAX_CONTROLLERS_WIIU];
+				_disconnectedTime = new int[MAX_CONTROLLERS_WIIU];
 			}
 		}
 

@@ -23,8 +23,8 @@ namespace zaldeLix.Helpers
 
                 int buttonCount = Enum.GetValues(typeof(Controller.Button)).Length;
                 String buttonCode = "joystick {0} button {1}";
-                _buttonCodes = new String[4, buttonCount];
-                for (int i = 0; i < 4; i++)
+                _buttonCodes = new String[MAX_CONTROLLERS_PS4, buttonCount];
+                for (int i = 0; i < MAX_CONTROLLERS_PS4; i++)
                 {
                     _buttonCodes[i, (int)Controller.Button.A] = String.Format(buttonCode, i + 1, 0);
                     _buttonCodes[i, (int)Controller.Button.B] = String.Format(buttonCode, i + 1, 1);
@@ -38,9 +38,9 @@ namespace zaldeLix.Helpers
                     _buttonCodes[i, (int)Controller.Button.RightBumper] = String.Format(buttonCode, i + 1, 5);
                 }
 
-                _controllerIndexes = new int[4];
-                _padsConnected = new bool[4];
-                for (int i = 0; i < 4; i++)
+                _controllerIndexes = new int[MAX_CONTROLLERS_PS4];
+                _padsConnected = new bool[MAX_CONTROLLERS_PS4];
+                for (int i = 0; i < MAX_CONTROLLERS_PS4; i++)
                 {
                     _controllerIndexes[i] = i;
                     _padsConnected[i] = false;

@@ -2164,7 +2164,7 @@ namespace zaldeLix {
         }
         
         private static void handleUpdate() {
-            checkPlayerJoin( -1 );
+            checkPlayerJoin( Controllers.AUTO_CONTROLLER_ID );
             checkUserChangeTimeout();
             
             checkEditorControls();

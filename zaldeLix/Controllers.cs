@@ -1162,7 +1162,7 @@ namespace zaldeLix
 					// 1111ul <- controller 1 simulated user id
 					// 2222ul <- controller 2 simulated user id
 					// etcUL <- controller x simulated user id
-					_fakeUserIds[i] = (ulong)i * 1111ul;
+					_fakeUserIds[i] = (ulong)i * Players.User.FAKE_USER_ID;
 				}
 			}
 

@@ -132,7 +132,7 @@ namespace zaldeLix.Helpers
 		{
 			Debug.Log(">>>>>>>>>>>>>>> SAVING " + blobName + " to DISK!!!");
 
-			zaldeLix.Helpers.StorageHelper.StorageResult result = StorageHelper.StorageResult.Error;
+			StorageHelper.StorageResult result = StorageHelper.StorageResult.Error;
 
 			SaveCommand save = Save.SaveCommand((_user == null) ? Save.commonAccountNo : Save.accountNo);
 			Int64 freeSpace = 0;
